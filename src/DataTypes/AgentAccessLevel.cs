@@ -1,0 +1,9 @@
+namespace CalreRio.Portals.Data.DataTypes
+{
+    public enum AgentAccessLevel
+    {
+        MyWallet,
+        MyTeam,
+        All
+    }
+}
