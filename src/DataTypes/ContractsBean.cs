@@ -10,6 +10,9 @@ namespace CalreRio.Portals.Data.DataTypes
     public class ContractsBean
     {
         public string ContractNumber { get; set; }
+        public string ContractNo { get; set; }
+        public string CPE { get; set; }
+        public string CustomerNo { get; set; }
         public string SupplyAddress { get; set; }
         public string CorrespondenceAddress { get; set; }
         public DateTime? InitialTime { get; set; }

@@ -26,6 +26,12 @@ namespace CalreRio.Portals.Data.DataTypes
         public decimal? EstimatedConsumption { get; set; }
         public string Source { get; set; }
         public string Period { get; set; }
+        public string ContractNo { get; set; }
+        public string ReadingsNumber { get; set; }
+        public DateTime ReadDate { get; set; }
+        public string ReadType { get; set; }
+        public decimal Reading { get; set; }
+        public bool ToBeInvoiced { get; set; }
         
     }
 

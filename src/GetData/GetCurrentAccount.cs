@@ -13,6 +13,7 @@ using System.Xml;
 using System.Xml.Schema;
 using CalreRio.Portals.Data.Helpers;
 using System.Globalization;
+using System.Web.UI;
 using System.Web.UI.WebControls;
 
 namespace CalreRio.Portals.Data.GetData

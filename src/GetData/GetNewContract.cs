@@ -12,6 +12,7 @@ using CalreRio.Portals.Data.DataTypes;
 using CalreRio.Portals.Data.Helpers;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
+using Formatting = Newtonsoft.Json.Formatting;
 
 namespace CalreRio.Portals.Data.GetData
 {

@@ -12,6 +12,7 @@ using System.Xml;
 using CalreRio.Portals.Data.DataTypes;
 using CalreRio.Portals.Data.Helpers;
 using Newtonsoft.Json;
+using Formatting = Newtonsoft.Json.Formatting;
 
 namespace CalreRio.Portals.Data.GetData
 {

@@ -186,7 +186,7 @@ namespace CalreRio.Portals.Data.Helpers
         /// <summary>
         /// Method to convert Table name from Business Central to SQL Server Name
         /// </summary>
-        public static string RenameSqlObject(string pObject)
+        public static string RenameSqlObject(this string pObject)
         {
             pObject = pObject.Replace('.', '_');
             pObject = pObject.Replace('/', '_'); //Enviroment name import
