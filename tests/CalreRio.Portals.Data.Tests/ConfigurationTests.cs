@@ -10,7 +10,9 @@ namespace CalreRio.Portals.Data.Tests
         [Fact]
         public void QueryHelpersGiveCompanyPrefixAndTableNames()
         {
+            Settings.Set("COMPANY_NAME", "CRONUS Portugal S.A.");
             var helpers = GenericMethods.GetQueryHelpers();
+            Settings.Set("COMPANY_NAME", "CRONUS");
 
             Assert.Equal("CRONUS Portugal S_A_", helpers.Item2);
             Assert.Equal("Utilities Agents Setup", helpers.Item3.GetString("UtilitiesAgentsSetup"));
