@@ -20,9 +20,9 @@ namespace CalreRio.Portals.WebServices.WSCalreRioAgentsWebPortal
         /// </summary>
         [SoapDocumentMethod(CodeunitNamespace + ":FxGetMessageByID", RequestNamespace = CodeunitNamespace, ResponseElementName = "FxGetMessageByID_Result", ResponseNamespace = CodeunitNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         [return: XmlElement("return_value")]
-        public string FxGetMessageByID(string iD, int source)
+        public string FxGetMessageByID(string ID, int source)
         {
-            return (string)Invoke("FxGetMessageByID", new object[] { iD, source })[0];
+            return (string)Invoke("FxGetMessageByID", new object[] { ID, source })[0];
         }
     }
 }

@@ -19,9 +19,9 @@ namespace CalreRio.Portals.WebServices.WSCalreRioWebPortal
         /// </summary>
         [SoapDocumentMethod(CodeunitNamespace + ":FxGetMessageByID", RequestNamespace = CodeunitNamespace, ResponseElementName = "FxGetMessageByID_Result", ResponseNamespace = CodeunitNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         [return: XmlElement("return_value")]
-        public string FxGetMessageByID(int iD)
+        public string FxGetMessageByID(int ID)
         {
-            return (string)Invoke("FxGetMessageByID", new object[] { iD })[0];
+            return (string)Invoke("FxGetMessageByID", new object[] { ID })[0];
         }
     }
 }

@@ -1,8 +1,8 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Web.Configuration;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,6 +19,14 @@ namespace CalreRio.Portals.Data.Tests
         {
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CalreRio.Portals.Data.Tests.dll.config");
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", config);
+            // Outside a web host Mono's System.Web, once started (the SOAP proxies start it), swaps
+            // ConfigurationManager's configuration system for one that reads no application
+            // file; start it here and put the application's configuration back.
+            FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            _ = ConfigurationManager.AppSettings;
+            object own = system.GetValue(null);
+            _ = System.Web.Services.Configuration.WebServicesSection.Current;
+            system.SetValue(null, own);
         }
 
         public static void Load() { }
@@ -26,10 +34,12 @@ namespace CalreRio.Portals.Data.Tests
         /// <summary>Sets an appSetting; null removes it.</summary>
         public static void Set(string key, string value)
         {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            PropertyInfo readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
-            readOnly.SetValue(settings, false);
-            if (value == null) settings.Remove(key); else settings[key] = value;
+            // Mono builds AppSettings anew from the loaded configuration at each read.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var configuration = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system);
+            var settings = configuration.AppSettings.Settings;
+            settings.Remove(key);
+            if (value != null) settings.Add(key, value);
         }
     }
 }
