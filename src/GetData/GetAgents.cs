@@ -76,7 +76,7 @@ namespace CalreRio.Portals.Data.GetData
                     // Example: "'A1', 'B2'" becomes A1 and B2, which are bound below as @agent0
                     // and @agent1.
                     List<string> agentCodes = string.IsNullOrEmpty(filter) ? new List<string>() : filter.Split(',').Select(code => code.Trim().Trim('\'')).ToList();
-                    string comodin = agentCodes.Count == 0 ? " " : " WHERE [Agent No_] IN (" + string.Join(",", agentCodes.Select((code, index) => "@agent" + index)) + ")";
+                    string comodin = agentCodes.Count == 0 ? " " : " WHERE AgentsSetup.[No_] IN (" + string.Join(",", agentCodes.Select((code, index) => "@agent" + index)) + ")";
                     // Table names are built as [Company$Table$AppID] from resources and
                     // configuration; only agent codes go in as parameters.
                     commandText.Append($@"SELECT 

@@ -249,7 +249,7 @@ namespace CalreRio.Portals.Data.GetData
 					StringBuilder sbSQLQuery = new StringBuilder();
 					// With an empty AgentID there is no WHERE clause, and every agent's requests
 					// are returned.
-					string agentFilter = string.IsNullOrEmpty(AgentID) ? "" : $"WHERE [Agent No] IN ({AgentParameterList(AgentID)})";
+					string agentFilter = string.IsNullOrEmpty(AgentID) ? "" : $"WHERE [Agent No_] IN ({AgentParameterList(AgentID)})";
 					
 					// The Change Type CASE maps codes to display labels, and the Message check
 					// below compares against one of these labels. A code that is not listed

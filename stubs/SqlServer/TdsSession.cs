@@ -224,6 +224,8 @@ public sealed class TdsSession
         }
         catch (PostgresException ex)
         {
+            if (Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") == "1")
+                Console.WriteLine("ERROR: " + ex.MessageText);
             w.Error(50000, ex.MessageText + " [" + sql + "]");
             w.Done(0x0002, 0);
         }

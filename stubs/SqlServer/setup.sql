@@ -12,6 +12,7 @@ CREATE FUNCTION year(timestamp) RETURNS integer AS $$ SELECT extract(year FROM $
 CREATE FUNCTION month(timestamp) RETURNS integer AS $$ SELECT extract(month FROM $1)::integer $$ LANGUAGE sql IMMUTABLE;
 CREATE FUNCTION day(timestamp) RETURNS integer AS $$ SELECT extract(day FROM $1)::integer $$ LANGUAGE sql IMMUTABLE;
 CREATE FUNCTION len(text) RETURNS integer AS $$ SELECT length(rtrim($1)) $$ LANGUAGE sql IMMUTABLE;
+CREATE FUNCTION space(integer) RETURNS text AS $$ SELECT repeat(' ', $1) $$ LANGUAGE sql IMMUTABLE;
 CREATE FUNCTION charindex(text, text) RETURNS integer AS $$ SELECT strpos($2, $1) $$ LANGUAGE sql IMMUTABLE;
 CREATE FUNCTION getdate() RETURNS timestamp AS $$ SELECT localtimestamp::timestamp(3) $$ LANGUAGE sql STABLE;
 CREATE FUNCTION sysdatetime() RETURNS timestamp AS $$ SELECT localtimestamp $$ LANGUAGE sql STABLE;
