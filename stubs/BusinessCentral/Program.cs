@@ -5,8 +5,8 @@
 //   {Operation}_Result with its return_value.
 // Both read the data file {Procedure}.xml from the first data folder that has it: a root element
 // holding one element per record, whose child elements are the record's fields. The records kept
-// are those whose fields equal the request's properties of the same name (a property that is null
-// or empty, or that no record has, does not filter). The answer is the kept records under the
+// are those whose fields equal the request's properties of the same name, in any case (a property
+// that is null or empty, or that no record has, does not filter). The answer is the kept records under the
 // file's root, as XML encoded in Base64; with the root attribute single="true" the first kept
 // record itself is the document; with text="Field" the answer is that field's text, unencoded.
 // No kept record answers "-1", as Business Central does when it has nothing to say.
@@ -83,6 +83,10 @@ public static class Program
         }
     }
 
+    /// <summary>A record's field; names match as Business Central's JSON parameters do, in any case.</summary>
+    static XElement Field(XElement record, string name) =>
+        record.Elements().FirstOrDefault(e => string.Equals(e.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
+
     /// <summary>The answer of a procedure to a request, or null when no data file serves it.</summary>
     static string Answer(string[] folders, string procedure, Dictionary<string, string> request)
     {
@@ -90,12 +94,12 @@ public static class Program
         if (file == null) return null;
         XElement root = XDocument.Load(file).Root;
         var records = root.Elements().ToList();
-        var filters = request.Where(p => !string.IsNullOrEmpty(p.Value) && records.Any(r => r.Element(p.Key) != null)).ToList();
-        var kept = records.Where(r => filters.All(f => r.Element(f.Key) != null
-            && string.Equals(r.Element(f.Key).Value, f.Value, StringComparison.OrdinalIgnoreCase))).ToList();
+        var filters = request.Where(p => !string.IsNullOrEmpty(p.Value) && records.Any(r => Field(r, p.Key) != null)).ToList();
+        var kept = records.Where(r => filters.All(f => Field(r, f.Key) != null
+            && string.Equals(Field(r, f.Key).Value, f.Value, StringComparison.OrdinalIgnoreCase))).ToList();
         if (kept.Count == 0) return "-1";
         string text = (string)root.Attribute("text");
-        if (text != null) return kept[0].Element(text)?.Value ?? "";
+        if (text != null) return Field(kept[0], text)?.Value ?? "";
         XElement document = (string)root.Attribute("single") == "true" ? kept[0] : new XElement(root.Name, kept);
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(new XDocument(new XDeclaration("1.0", "utf-8", null), document).Declaration + document.ToString(SaveOptions.DisableFormatting)));
     }

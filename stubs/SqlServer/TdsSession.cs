@@ -195,10 +195,13 @@ public sealed class TdsSession
             {
                 if (reader.FieldCount == 0) continue;
                 var columns = new ResultColumn[reader.FieldCount];
+                var schema = await reader.GetColumnSchemaAsync();
                 for (int i = 0; i < columns.Length; i++)
                 {
                     string name = reader.GetName(i);
-                    columns[i] = new ResultColumn(name == "?column?" ? "" : names.GetValueOrDefault(name, name), reader.GetDataTypeName(i));
+                    string type = System.Text.RegularExpressions.Regex.Replace(reader.GetDataTypeName(i), @"\(.*?\)", "");
+                    columns[i] = new ResultColumn(name == "?column?" ? "" : names.GetValueOrDefault(name, name), type);
+                    columns[i].Scale = schema[i].NumericScale;
                 }
                 var rows = new List<object[]>();
                 while (await reader.ReadAsync())
@@ -239,6 +242,7 @@ public sealed class TdsSession
         public byte Type;
         public bool Max;
         public bool Wide;
+        public int? Scale;
 
         public ResultColumn(string name, string pgType)
         {
@@ -256,7 +260,12 @@ public sealed class TdsSession
                     Type = 0x26;
                     Wide = rows.Any(r => r[index] is long l && (l > int.MaxValue || l < int.MinValue));
                     break;
-                case "numeric": Type = 0x6A; break;
+                case "numeric":
+                    // A numeric without a declared scale (a sum, say) takes its values' largest.
+                    Type = 0x6A;
+                    Scale ??= rows.Select(r => r[index] is decimal d ? (decimal.GetBits(d)[3] >> 16) & 0xFF : 0).DefaultIfEmpty(0).Max();
+                    Scale = Math.Min(Scale.Value, 20);
+                    break;
                 case "date":
                 case "timestamp without time zone":
                 case "timestamp with time zone": Type = 0x6F; break;
@@ -335,7 +344,7 @@ public sealed class TdsSession
                 switch (c.Type)
                 {
                     case 0x26: U8((byte)(c.PgType == "smallint" ? 1 : c.Wide ? 8 : 4)); break;
-                    case 0x6A: U8(17); U8(38); U8(20); break;
+                    case 0x6A: U8(17); U8(38); U8((byte)c.Scale); break;
                     case 0x6F: U8(8); break;
                     case 0x68: U8(1); break;
                     case 0x6D: U8(8); break;
@@ -365,7 +374,7 @@ public sealed class TdsSession
                     case 0x6A:
                         if (v == null) { U8(0); break; }
                         U8(17);
-                        Decimal38(Convert.ToDecimal(v));
+                        Decimal38(Convert.ToDecimal(v), c.Scale.Value);
                         break;
                     case 0x6F:
                         if (v == null) { U8(0); break; }
@@ -404,13 +413,13 @@ public sealed class TdsSession
             U32(0);
         }
 
-        void Decimal38(decimal value)
+        void Decimal38(decimal value, int target)
         {
-            // Sign byte, then the value scaled by 10^20 as a 16-byte little-endian integer.
+            // Sign byte, then the value scaled by 10^target as a 16-byte little-endian integer.
             int[] bits = decimal.GetBits(value);
             int scale = (bits[3] >> 16) & 0xFF;
             var m = new BigInteger((uint)bits[0]) | (new BigInteger((uint)bits[1]) << 32) | (new BigInteger((uint)bits[2]) << 64);
-            m = scale <= 20 ? m * BigInteger.Pow(10, 20 - scale) : m / BigInteger.Pow(10, scale - 20);
+            m = scale <= target ? m * BigInteger.Pow(10, target - scale) : m / BigInteger.Pow(10, scale - target);
             U8(value < 0 ? (byte)0 : (byte)1);
             var b = new byte[16];
             byte[] mb = m.ToByteArray(isUnsigned: true);

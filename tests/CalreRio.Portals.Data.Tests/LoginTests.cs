@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CalreRio.Portals.Data.Tests
 {
-    /// <summary>Jobs 1 and 2, database mode: agent and customer login.</summary>
+    /// <summary>Jobs 1 and 2: agent and customer login, in database and SaaS mode.</summary>
     public class LoginTests
     {
         public LoginTests()
@@ -45,6 +45,51 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Equal("rui@example.com", client.ClientEmail);
             Assert.Equal("PT123456789", client.ClientVAT);
             Assert.Null(DoLogin.Login("C0001", "wrong"));
+        }
+
+        [Fact]
+        public void SaaSAgentLoginReadsTheAgentRecord()
+        {
+            Bc.Records("GetLoginAgent", @"<Agents><Agent><No>AG07</No><Password>pw7</Password><AgentsPortalPassword>pw7</AgentsPortalPassword>
+                <AllowCheckManageContracts>Yes</AllowCheckManageContracts><AllowRegElectContracts>No</AllowRegElectContracts>
+                <AllowRegGNContracts>No</AllowRegGNContracts><AllowRegGPContracts>No</AllowRegGPContracts><AllowRegMulticomCont>No</AllowRegMulticomCont>
+                <AllowRegisterCollections>No</AllowRegisterCollections><AllowPrintDocuments>No</AllowPrintDocuments>
+                <AllowViewClientMovements>No</AllowViewClientMovements><AllowCreateConsumptionLocal>No</AllowCreateConsumptionLocal>
+                <AllowCreateClients>Yes</AllowCreateClients><AllowCreateAltAddress>No</AllowCreateAltAddress><BlockAccess>No</BlockAccess>
+                <AllowChangeCustomerData>No</AllowChangeCustomerData><AllowChangeShippPaymData>No</AllowChangeShippPaymData>
+                <AllowChangeTariff>No</AllowChangeTariff><AllowCheckCommissions>No</AllowCheckCommissions>
+                <MaskOtherCustContacts>Yes</MaskOtherCustContacts><AutomaticA2>No</AutomaticA2><AutomaticA012>No</AutomaticA012>
+                <PortalAccessLevel>2</PortalAccessLevel><ActivateProposals>No</ActivateProposals><MandatoryProposal>No</MandatoryProposal>
+                <Email>a7@example.com</Email><Name>Agente Sete</Name><PhoneNo>1</PhoneNo><VATRegistrationNo>PT7</VATRegistrationNo>
+                <TeamAgents>AG08</TeamAgents></Agent></Agents>");
+
+            using (Bc.SaaS())
+            {
+                AgentBean agent = DoLogin.LoginAgent("AG07", "pw7");
+
+                Assert.Equal("AG07", agent.AgentID);
+                Assert.True(agent.AllowCreateClients);
+                Assert.False(agent.AllowRegisterContracts_ELES);
+                Assert.Equal("Agente Sete", agent.AgentName);
+                Assert.Equal("AG08", agent.TeamAgents);
+                Assert.Null(DoLogin.LoginAgent("AG07", "wrong"));
+            }
+        }
+
+        [Fact]
+        public void SaaSCustomerLoginReadsTheCustomerRecord()
+        {
+            Bc.Records("GetLogin", @"<Customers><Customer><No>C0009</No><Password>pw9</Password><CustPortalPassword>pw9</CustPortalPassword>
+                <Name>Maria</Name><PhoneNo>9</PhoneNo><VATRegistrationNo>PT9</VATRegistrationNo><Email>m@example.com</Email></Customer></Customers>");
+
+            using (Bc.SaaS())
+            {
+                ClientBean client = DoLogin.Login("C0009", "pw9");
+
+                Assert.Equal("Maria", client.ClientName);
+                Assert.Equal("m@example.com", client.ClientEmail);
+                Assert.Null(DoLogin.Login("C0009", "wrong"));
+            }
         }
     }
 }
