@@ -47,7 +47,7 @@ CREATE TABLE "cronus$energy tariff type" (
   "code" nav_text, "commercialization type code" nav_text, "energy_output type code" nav_text,
   "parent energy_output type code" nav_text);
 CREATE TABLE "cronus$energy type" (
-  "code" nav_text, "description" nav_text, "reactive energy" nav_text);
+  "code" nav_text, "description" nav_text, "reactive energy" nav_boolean);
 CREATE TABLE "cronus$meter" (
   "code" nav_text, "meter serial no_" nav_text);
 CREATE TABLE "cronus$miscelaneous table" (
@@ -93,9 +93,9 @@ CREATE TABLE "cronus$street" (
 CREATE TABLE "cronus$tariff" (
   "available on agents portal" nav_boolean, "commercialization type code" nav_text,
   "multicom tariff" nav_boolean, "no_" nav_text, "tariff" nav_text, "tariff code" nav_text,
-  "tariff type" nav_int, "use type" nav_text, "voltage code" nav_text);
+  "tariff type" nav_int, "use type" nav_int, "voltage code" nav_text);
 CREATE TABLE "cronus$tariff component" (
-  "according days" nav_boolean, "according energy type" nav_boolean, "line no_" nav_int,
+  "according days" nav_boolean, "according energy type" nav_text, "line no_" nav_int,
   "price according contract" nav_boolean, "price according output" nav_boolean, "tariff no_" nav_text,
   "unit price" nav_decimal, "valid from" nav_datetime, "valid to" nav_datetime);
 CREATE TABLE "cronus$tariff output values" (
