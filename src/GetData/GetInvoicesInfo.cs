@@ -1050,7 +1050,8 @@ namespace CalreRio.Portals.Data.GetData
                             DueDate = (nodDueDate.Item(i).InnerText == "" ? ((DateTime?)null) : DateTime.Parse(nodDueDate.Item(i).InnerText, System.Globalization.CultureInfo.GetCultureInfo("pt-PT"))),
                             PostingDate = (nodPostingDate.Item(i).InnerText == "" ? ((DateTime?)null) : DateTime.Parse(nodPostingDate.Item(i).InnerText, System.Globalization.CultureInfo.GetCultureInfo("pt-PT"))),
                             Value = (nodValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)),
-                            PendingValue = (nodRemValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodRemValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture))
+                            PendingValue = (nodRemValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodRemValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)),
+                            PendingB = (nodPendentB.Item(i).InnerText == "" ? ((decimal?)null) : decimal.Parse(nodPendentB.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture))
                         });
                     }
                 }

@@ -189,7 +189,19 @@ public sealed class TdsSession
             await using var connection = await dataSource.OpenConnectionAsync();
             await using var command = new NpgsqlCommand(sql, connection);
             command.Parameters.AddRange(parameters.ToArray());
-            await using var reader = await command.ExecuteReaderAsync();
+            NpgsqlDataReader reader;
+            try
+            {
+                reader = await command.ExecuteReaderAsync();
+            }
+            catch (PostgresException ex) when (Translator.TypeForUntypedNulls(ex) is string type)
+            {
+                // T-SQL's NULL takes the type of the other UNION branches; PostgreSQL gives a
+                // NULL under SELECT DISTINCT the type text: name the type and run it again.
+                command.CommandText = sql = Translator.TypeNulls(sql, type);
+                reader = await command.ExecuteReaderAsync();
+            }
+            await using var _ = reader;
             var sets = new List<(ResultColumn[] Columns, List<object[]> Rows)>();
             do
             {

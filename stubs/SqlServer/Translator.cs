@@ -176,6 +176,19 @@ public static class Translator
         return sb.ToString();
     }
 
+    /// <summary>
+    /// The type that PostgreSQL found a NULL of a UNION branch, typed text, to meet; null when the
+    /// error is another.
+    /// </summary>
+    public static string TypeForUntypedNulls(Npgsql.PostgresException error)
+    {
+        var m = Regex.Match(error.MessageText, "^UNION types (.+) and text cannot be matched$");
+        return error.SqlState == "42804" && m.Success ? m.Groups[1].Value : null;
+    }
+
+    /// <summary>Gives the selected NULLs ("null as name") of a translated query that type.</summary>
+    public static string TypeNulls(string sql, string type) => Regex.Replace(sql, @"\bnull(?=\s+as\s)", "CAST(NULL AS " + type + ")");
+
     static string Quote(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
     static string Function(string name, List<List<Token>> args)

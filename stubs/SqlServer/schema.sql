@@ -42,7 +42,7 @@ CREATE TABLE "cronus$customer bank account" (
   "code" nav_text, "customer no_" nav_text, "iban" nav_text);
 CREATE TABLE "cronus$detailed cust_ ledg_ entry" (
   "amount" nav_decimal, "cust_ ledger entry no_" nav_int, "entry no_" nav_int, "entry type" nav_int,
-  "excluded from calculation" nav_boolean);
+  "excluded from calculation" nav_boolean, "customer no_" nav_text);
 CREATE TABLE "cronus$energy tariff type" (
   "code" nav_text, "commercialization type code" nav_text, "energy_output type code" nav_text,
   "parent energy_output type code" nav_text);

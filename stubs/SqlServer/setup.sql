@@ -38,9 +38,11 @@ CREATE FUNCTION datediff(text, integer, timestamp) RETURNS integer AS $$ SELECT 
 CREATE FUNCTION datediff(text, timestamp, integer) RETURNS integer AS $$ SELECT datediff($1, $2, sqldate($3)) $$ LANGUAGE sql IMMUTABLE;
 CREATE FUNCTION datepart(text, timestamp) RETURNS integer AS $$ SELECT extract(quarter FROM $2)::integer WHERE $1 = 'quarter' UNION ALL SELECT date_part($1, $2)::integer WHERE $1 <> 'quarter' $$ LANGUAGE sql IMMUTABLE;
 
--- text + text concatenates; datetime + datetime adds the second one's distance from the date 0;
+-- text + text concatenates; an integer LIKE a pattern compares its text; datetime + datetime adds the second one's distance from the date 0;
 -- a time cast to datetime falls on the date 0.
 CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
+CREATE FUNCTION int_like(integer, text) RETURNS boolean AS $$ SELECT $1::text LIKE $2 $$ LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR ~~ (LEFTARG = integer, RIGHTARG = text, FUNCTION = int_like);
 CREATE FUNCTION datetime_add(timestamp, timestamp) RETURNS timestamp AS $$ SELECT $1 + ($2 - timestamp '1900-01-01') $$ LANGUAGE sql IMMUTABLE;
 CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = timestamp, FUNCTION = datetime_add);
 CREATE FUNCTION time_datetime(time) RETURNS timestamp AS $$ SELECT timestamp '1900-01-01' + $1 $$ LANGUAGE sql IMMUTABLE;
