@@ -122,10 +122,15 @@ CREATE TABLE "cronus$utilities contract" (
   "agent no_" nav_text, "annual consumption proposal" nav_decimal, "commercialization type code" nav_text,
   "commission value" nav_decimal, "consumption local no_" nav_text, "customer no_" nav_text, "no_" nav_text,
   "proposal end date" nav_datetime, "proposal start date" nav_datetime, "scoring" nav_decimal,
-  "state" nav_int, "supply cpe" nav_text, "tariff code" nav_text);
+  "state" nav_int, "supply cpe" nav_text, "tariff code" nav_text, "tariff type code" nav_text,
+  "utilities supply no_" nav_text);
 CREATE TABLE "cronus$utilities contract documents" (
   "contract no_" nav_text, "document" nav_blob, "document extension" nav_text, "document id" nav_int,
   "document name" nav_text, "document note" nav_text);
+CREATE TABLE "cronus$utilities contract reading lines" (
+  "contract no_" nav_text, "readings number" nav_int, "read date" nav_datetime, "read type" nav_text,
+  "reading" nav_decimal, "tobeinvoiced" nav_boolean, "previous reading date" nav_datetime,
+  "commercialization type code" nav_text);
 CREATE TABLE "cronus$utilities county" (
   "code" nav_text, "country_region code" nav_text, "description" nav_text, "district code" nav_text);
 CREATE TABLE "cronus$utilities district" (
@@ -153,6 +158,8 @@ CREATE TABLE "cronus$utilities report selection" (
   "start date" nav_datetime, "usage" nav_int);
 CREATE TABLE "cronus$utilities setup" (
   "no_ of days rec_ com_ period" nav_int);
+CREATE TABLE "cronus$utilities supply" (
+  "no_" nav_text, "cpe" nav_text);
 CREATE TABLE "cronus$vendor" (
   "name" nav_text, "no_" nav_text, "e-mail" nav_text, "phone no_" nav_text, "vat registration no_" nav_text);
 CREATE TABLE "cronus$voltage" (
