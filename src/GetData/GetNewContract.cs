@@ -138,6 +138,7 @@ namespace CalreRio.Portals.Data.GetData
                         RequestOrderNo = nlRequestOrderNo.Item(0).InnerText,
                         SEPA = nlSEPA.Item(0).InnerText,
                         IsIBANEvidence = bool.Parse(nlIsIBANEvidence.Item(0).InnerText),
+                        BankAccountNo = nlBankAccountNo.Item(0).InnerText,
                         SigningDate = nlSigningDate.Item(0).InnerText,
                         SupplyStartDate = nlSupplyStartDate.Item(0).InnerText,
                         IsMarketUse = bool.Parse(nlIsMarketUse.Item(0).InnerText),

@@ -8,8 +8,9 @@
 // are those whose fields equal the request's properties of the same name, in any case (a property
 // that is null or empty, or that no record has, does not filter). The answer is the kept records under the
 // file's root, as XML encoded in Base64; with the root attribute single="true" the first kept
-// record itself is the document; with text="Field" the answer is that field's text, unencoded.
-// No kept record answers "-1", as Business Central does when it has nothing to say.
+// record itself is the document; with text="Field" the answer is that field's text, unencoded, or
+// an empty text when no record is kept. A list with no kept record answers "-1", as Business
+// Central does when it has nothing to say.
 //
 // Usage: BusinessCentral <port> <data folder> [<data folder>...]
 using System.Net;
@@ -97,9 +98,9 @@ public static class Program
         var filters = request.Where(p => !string.IsNullOrEmpty(p.Value) && records.Any(r => Field(r, p.Key) != null)).ToList();
         var kept = records.Where(r => filters.All(f => Field(r, f.Key) != null
             && string.Equals(Field(r, f.Key).Value, f.Value, StringComparison.OrdinalIgnoreCase))).ToList();
-        if (kept.Count == 0) return "-1";
         string text = (string)root.Attribute("text");
-        if (text != null) return Field(kept[0], text)?.Value ?? "";
+        if (text != null) return kept.Count == 0 ? "" : Field(kept[0], text)?.Value ?? "";
+        if (kept.Count == 0) return "-1";
         XElement document = (string)root.Attribute("single") == "true" ? kept[0] : new XElement(root.Name, kept);
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(new XDocument(new XDeclaration("1.0", "utf-8", null), document).Declaration + document.ToString(SaveOptions.DisableFormatting)));
     }

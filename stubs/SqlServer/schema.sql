@@ -105,7 +105,26 @@ CREATE TABLE "cronus$tariff type" (
 CREATE TABLE "cronus$utilities adhesions" (
   "agent no" nav_text, "consumption local no_" nav_text, "customer no_" nav_text,
   "request date" nav_datetime, "request no_" nav_text, "status" nav_int, "status date" nav_datetime,
-  "request type" nav_int, "commercialization type code" nav_text);
+  "request type" nav_int, "commercialization type code" nav_text, "owner code" nav_text,
+  "customer condition code" nav_text, "prioritary customer code" nav_text,
+  "customer special need code" nav_text, "customer cae" nav_text, "alternative address code" nav_text,
+  "electronic invoice e-mail" nav_text, "dgge consumer type code" nav_text, "tariff type code" nav_text,
+  "tariff code" nav_text, "voltage code" nav_text, "payment terms code" nav_text,
+  "payment method code" nav_text, "request order no_" nav_text, "bank account iban" nav_text,
+  "installation cae" nav_text, "use pressure code" nav_text, "matricial declaration code" nav_text,
+  "consumption local fraction" nav_text, "cycle type code es" nav_text, "id doc_ type code es" nav_text,
+  "id doc_ no_ es" nav_text, "vat evidence" nav_boolean, "has alternative address" nav_boolean,
+  "electronic invoice" nav_boolean, "iban evidence" nav_boolean, "marketing data use" nav_boolean,
+  "with customer change" nav_boolean, "consumption type" nav_int, "cycle type" nav_int,
+  "tariff type" nav_int, "sepa local instrument" nav_int, "use type" nav_int, "customer type es" nav_int,
+  "contracted output" nav_decimal, "contracted output 1 es" nav_decimal,
+  "contracted output 2 es" nav_decimal, "contracted output 3 es" nav_decimal,
+  "contracted output 4 es" nav_decimal, "contracted output 5 es" nav_decimal,
+  "contracted output 6 es" nav_decimal, "contracted output price 1 es" nav_decimal,
+  "contracted output price 2 es" nav_decimal, "contracted output price 3 es" nav_decimal,
+  "contracted output price 4 es" nav_decimal, "contracted output price 5 es" nav_decimal,
+  "contracted output price 6 es" nav_decimal, "signing date" nav_datetime, "supply start date" nav_datetime,
+  "matricial declaration date" nav_datetime);
 CREATE TABLE "cronus$utilities agents setup" (
   "no_" nav_text, "agents portal password" nav_text, "allow check manage contracts" nav_boolean,
   "allow reg_ elect_ contracts" nav_boolean, "allow reg_ gn contracts" nav_boolean,

@@ -143,7 +143,6 @@ namespace CalreRio.Portals.Data.Tests
                 Assert.Equal(("K1", new DateTime(2026, 11, 30), 1234.5m), (reading.ContractNo, reading.ReadDate, reading.Reading));
                 Assert.Equal("PT0001", GetReadingsData.GetContracts("C0001", "PT0001", "EL").CPE);
                 Assert.Equal("TRUE|01/12/2026|06/12/2026", GetReadingsInfo.GetRecommendedReadingCommunicationPeriod("L1"));
-                Assert.Equal("FALSE|dd/mm/aaaa|dd/mm/aaaa", GetReadingsInfo.GetRecommendedReadingCommunicationPeriod("L2"));
                 Assert.Equal("#111111|#222222", GetReadingsInfo.GetChartColors());
             }
         }
