@@ -9,4 +9,6 @@ if ! command -v mono >/dev/null; then
 fi
 stubs/start
 trap stubs/stop EXIT
+# GetLanguageInfo checks the page's files with backslash paths: Mono maps them with MONO_IOMAP.
+export MONO_IOMAP=all
 dotnet test CalreRio.Portals.Data.slnx

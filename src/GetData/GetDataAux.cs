@@ -32,6 +32,8 @@ namespace CalreRio.Portals.Data.GetData
                 IsSaaS = bool.Parse(WebConfigurationManager.AppSettings["IsSaaS"]),
                 NeedsToken = bool.Parse(WebConfigurationManager.AppSettings["NeedsToken"]),
                 AadTenantID = WebConfigurationManager.AppSettings["AADTenantID"],
+                AadClientID = WebConfigurationManager.AppSettings["AADClientID"],
+                AadClientSecret = WebConfigurationManager.AppSettings["AADClientSecret"],
                 Username = WebConfigurationManager.AppSettings["NAVAdminUserName"],
                 Password = WebConfigurationManager.AppSettings["NAVAdminPassword"],
                 Domain = WebConfigurationManager.AppSettings["NAVAdminDomain"],
