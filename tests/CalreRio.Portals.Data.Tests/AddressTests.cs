@@ -17,9 +17,6 @@ namespace CalreRio.Portals.Data.Tests
                 "Utilities Parish", "Utilities Locality", "Ship-to Address", "Building", "Street", "Post Code");
         }
 
-        static string Pairs(DataTable table) => string.Join(";", table.Rows.Cast<DataRow>().Select(r => string.Join("=", r.ItemArray)));
-
-        static string Pairs(System.Collections.Generic.IEnumerable<DropDownListBean> list) => string.Join(";", list.Select(d => d.Value + "=" + d.Text));
 
         [Fact]
         public void PaymentTermsMethodsAndIbanComeFromTheirTables()
@@ -31,9 +28,9 @@ namespace CalreRio.Portals.Data.Tests
             Db.Insert("Payment Method", "Code", "DD", "Direct Debit", 1);
             Db.Insert("Customer Bank Account", "Customer No_", "C0001", "Code", "B1", "IBAN", "PT50 0000 0000 1234");
 
-            Assert.Equal("30D=30D 30 dias", Pairs(GetCustomersInfo.GetCollectionPaymentTerms()));
-            Assert.Equal("DD=Débito direto=1;MB=Multibanco=", Pairs(GetCustomersInfo.GetCollectionPaymentMethods()));
-            Assert.Equal("1=CORE;2=B2B", Pairs(GetCustomersInfo.GetCollectionSEPALocalInstrument()));
+            Assert.Equal("30D=30D 30 dias", Lists.Pairs(GetCustomersInfo.GetCollectionPaymentTerms()));
+            Assert.Equal("DD=Débito direto=1;MB=Multibanco=", Lists.Pairs(GetCustomersInfo.GetCollectionPaymentMethods()));
+            Assert.Equal("1=CORE;2=B2B", Lists.Pairs(GetCustomersInfo.GetCollectionSEPALocalInstrument()));
             Assert.Equal("PT50000000001234", GetCustomersInfo.GetIBANByCode("B1", "C0001"));
             Assert.Equal("", GetCustomersInfo.GetIBANByCode("B1", "C0002"));
         }
@@ -46,8 +43,8 @@ namespace CalreRio.Portals.Data.Tests
             Bc.Records("GetIBANByCode", "<Accounts><A><code>B1</code><clientID>C0001</clientID><IBAN>PT50000000001234</IBAN></A><A><code>B1</code><clientID>C0002</clientID><IBAN>PT50999</IBAN></A></Accounts>");
             using (Bc.SaaS())
             {
-                Assert.Equal("30D=30 dias", Pairs(GetCustomersInfo.GetCollectionPaymentTerms()));
-                Assert.Equal("DD=Débito direto=true", Pairs(GetCustomersInfo.GetCollectionPaymentMethods()));
+                Assert.Equal("30D=30 dias", Lists.Pairs(GetCustomersInfo.GetCollectionPaymentTerms()));
+                Assert.Equal("DD=Débito direto=true", Lists.Pairs(GetCustomersInfo.GetCollectionPaymentMethods()));
                 Assert.Equal("PT50999", GetCustomersInfo.GetIBANByCode("B1", "C0002"));
             }
         }
@@ -64,11 +61,11 @@ namespace CalreRio.Portals.Data.Tests
             Db.Insert("Utilities Locality", "District Code", "11", "County Code", "06", "Parish Code", "01", "Code", "L1", "Description", "Belém");
             Db.Insert("Utilities Locality", "District Code", "11", "County Code", "06", "Parish Code", "03", "Code", "L2", "Description", "Alcântara");
 
-            Assert.Equal("11=Lisboa", Pairs(GetCustomersInfo.GetDistCode()));
-            Assert.Equal("06=Lisboa", Pairs(GetCustomersInfo.GetCountyCode("11")));
-            Assert.Equal("01=Ajuda", Pairs(GetCustomersInfo.GetParishCode("11", "06")));
-            Assert.Equal("02=Loures", Pairs(GetCustomersInfo.GetParishCode("", "07")));
-            Assert.Equal("L1=Belém", Pairs(GetCustomersInfo.GetLocalityCode("11", "06", "01")));
+            Assert.Equal("11=Lisboa", Lists.Pairs(GetCustomersInfo.GetDistCode()));
+            Assert.Equal("06=Lisboa", Lists.Pairs(GetCustomersInfo.GetCountyCode("11")));
+            Assert.Equal("01=Ajuda", Lists.Pairs(GetCustomersInfo.GetParishCode("11", "06")));
+            Assert.Equal("02=Loures", Lists.Pairs(GetCustomersInfo.GetParishCode("", "07")));
+            Assert.Equal("L1=Belém", Lists.Pairs(GetCustomersInfo.GetLocalityCode("11", "06", "01")));
             Assert.Equal(2, GetCustomersInfo.GetLocalityCode("", "06", "").Count);
         }
 
@@ -81,10 +78,10 @@ namespace CalreRio.Portals.Data.Tests
             Bc.Records("GetLocalityCode", "<D><R><distCode>11</distCode><countyCode>06</countyCode><parishCode>01</parishCode><Code>L1</Code><Description>Belém</Description></R></D>");
             using (Bc.SaaS())
             {
-                Assert.Equal("11=Lisboa", Pairs(GetCustomersInfo.GetDistCode()));
-                Assert.Equal("12=Porto", Pairs(GetCustomersInfo.GetCountyCode("13")));
-                Assert.Equal("01=Ajuda", Pairs(GetCustomersInfo.GetParishCode("11", "06")));
-                Assert.Equal("L1=Belém", Pairs(GetCustomersInfo.GetLocalityCode("11", "06", "01")));
+                Assert.Equal("11=Lisboa", Lists.Pairs(GetCustomersInfo.GetDistCode()));
+                Assert.Equal("12=Porto", Lists.Pairs(GetCustomersInfo.GetCountyCode("13")));
+                Assert.Equal("01=Ajuda", Lists.Pairs(GetCustomersInfo.GetParishCode("11", "06")));
+                Assert.Equal("L1=Belém", Lists.Pairs(GetCustomersInfo.GetLocalityCode("11", "06", "01")));
             }
         }
 
@@ -99,7 +96,7 @@ namespace CalreRio.Portals.Data.Tests
             Db.Insert("Building", "No_", "B2", "Street No_", "ST1", "Port No_", "27", "Duplicator", "");
             Db.Insert("Utilities District", "Code", "11", "Description", "Lisboa", "Country_Region Code", "PT");
 
-            Assert.Equal("CASA=Rua A 1 3&#186; Dto", Pairs(GetCustomersInfo.GetAlternativeAddresByClientID("C0001")));
+            Assert.Equal("CASA=Rua A 1 3&#186; Dto", Lists.Pairs(GetCustomersInfo.GetAlternativeAddresByClientID("C0001")));
             var buildings = GetBuidingInfo.GetAddressToCreateCPE("11", "06", "", "", "PT").OrderBy(b => b.BuildingCode).ToList();
             Assert.Equal(2, buildings.Count);
             Assert.Equal(("Lisboa", "06", "Rua Augusta 25 A", "1100-053"), (buildings[0].DistrictCode, buildings[0].CountryCode, buildings[0].Address, buildings[0].PostCode));
@@ -118,7 +115,7 @@ namespace CalreRio.Portals.Data.Tests
                 <BuildingAddress>Rua Augusta 25 A</BuildingAddress><BuildingNo>B1</BuildingNo></R></B>");
             using (Bc.SaaS())
             {
-                Assert.Equal("CASA=Rua A 1 3º Dto", Pairs(GetCustomersInfo.GetAlternativeAddresByClientID("C0001")));
+                Assert.Equal("CASA=Rua A 1 3º Dto", Lists.Pairs(GetCustomersInfo.GetAlternativeAddresByClientID("C0001")));
                 BuildingBean building = Assert.Single(GetBuidingInfo.GetAddressToCreateCPE("11", "", "", "", "PT"));
                 Assert.Equal(("B1", "Rua Augusta 25 A", new DateTime(2020, 5, 4)), (building.BuildingCode, building.Address, building.MatricialDeclarationDate.Value));
             }

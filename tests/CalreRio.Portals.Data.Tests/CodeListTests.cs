@@ -16,8 +16,6 @@ namespace CalreRio.Portals.Data.Tests
             Db.Clear("Miscelaneous Table", "Consumer Type", "Portals Templates", "Config_ Template Header");
         }
 
-        static string Pairs(DataTable table) => string.Join(";", table.Rows.Cast<DataRow>().Select(r => r["Value"] + "=" + r["Text"]));
-
         // Record type, record used for, code, description, inactive: one list each.
         static readonly (string, int, string, string, int)[] Misc =
         {
@@ -39,14 +37,14 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Equal("Cereais", GetCustomersInfo.GetCAEDescriptionByCAECode("01110"));
             Assert.Equal("", GetCustomersInfo.GetCAEDescriptionByCAECode("99999"));
             Assert.Equal("Agricultura", GetCustomersInfo.GetCAEDescriptionByCAECode_ELES("E01"));
-            Assert.Equal("Q1=Normal", Pairs(GetCustomersInfo.GetCustomerConditionCode()));
-            Assert.Equal("P1=Hospital", Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
-            Assert.Equal("S1=Oxigénio", Pairs(GetCustomersInfo.GetSpecialNeedCode()));
-            Assert.Equal("P2=Escola", Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
-            Assert.Equal("S2=Ventilador", Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
+            Assert.Equal("Q1=Normal", Lists.Pairs(GetCustomersInfo.GetCustomerConditionCode()));
+            Assert.Equal("P1=Hospital", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
+            Assert.Equal("S1=Oxigénio", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode()));
+            Assert.Equal("P2=Escola", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
+            Assert.Equal("S2=Ventilador", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
             Assert.Equal("C1:Mensal", string.Join(";", GetCustomersInfo.GetCycleType_ELES().Select(c => c.Value + ":" + c.Text)));
-            Assert.Equal("01110=Cereais", Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
-            Assert.Equal("01110=Cereais;99999=Extinto", Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", null)));
+            Assert.Equal("01110=Cereais", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
+            Assert.Equal("01110=Cereais;99999=Extinto", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", null)));
         }
 
         [Fact]
@@ -56,8 +54,8 @@ namespace CalreRio.Portals.Data.Tests
             Db.Insert("Portals Templates", "Template No_", "TPL1", "Used For", 1);
             Db.Insert("Config_ Template Header", "Code", "TPL1", "Description", "Cliente particular", "Table ID", 18);
 
-            Assert.Equal("DOM=Doméstico", Pairs(GetCustomersInfo.GetConditionDGGE()));
-            Assert.Equal("TPL1=Cliente particular", Pairs(GetCustomersInfo.GetTemplateModelCode()));
+            Assert.Equal("DOM=Doméstico", Lists.Pairs(GetCustomersInfo.GetConditionDGGE()));
+            Assert.Equal("TPL1=Cliente particular", Lists.Pairs(GetCustomersInfo.GetTemplateModelCode()));
         }
 
         [Fact]
@@ -73,15 +71,15 @@ namespace CalreRio.Portals.Data.Tests
                 Assert.Equal("E01", Assert.Single(GetCustomersInfo.GetCAECodeList_ELES()).CAECode);
                 Assert.Equal("Cereais", GetCustomersInfo.GetCAEDescriptionByCAECode("01110"));
                 Assert.Equal("Agricultura", GetCustomersInfo.GetCAEDescriptionByCAECode_ELES("E01"));
-                Assert.Equal("Q1=Normal", Pairs(GetCustomersInfo.GetCustomerConditionCode()));
-                Assert.Equal("P1=Hospital", Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
-                Assert.Equal("S1=Oxigénio", Pairs(GetCustomersInfo.GetSpecialNeedCode()));
-                Assert.Equal("P2=Escola", Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
-                Assert.Equal("S2=Ventilador", Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
+                Assert.Equal("Q1=Normal", Lists.Pairs(GetCustomersInfo.GetCustomerConditionCode()));
+                Assert.Equal("P1=Hospital", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
+                Assert.Equal("S1=Oxigénio", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode()));
+                Assert.Equal("P2=Escola", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
+                Assert.Equal("S2=Ventilador", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
                 Assert.Equal("C1", Assert.Single(GetCustomersInfo.GetCycleType_ELES()).Value);
-                Assert.Equal("01110=Cereais", Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
-                Assert.Equal("DOM=Doméstico", Pairs(GetCustomersInfo.GetConditionDGGE()));
-                Assert.Equal("TPL1=Cliente particular", Pairs(GetCustomersInfo.GetTemplateModelCode()));
+                Assert.Equal("01110=Cereais", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
+                Assert.Equal("DOM=Doméstico", Lists.Pairs(GetCustomersInfo.GetConditionDGGE()));
+                Assert.Equal("TPL1=Cliente particular", Lists.Pairs(GetCustomersInfo.GetTemplateModelCode()));
             }
         }
 
@@ -91,12 +89,12 @@ namespace CalreRio.Portals.Data.Tests
             var resources = new ResourceManager("CalreRio.Portals.Data.Tests.PageResources", typeof(CodeListTests).Assembly);
             var pt = CultureInfo.GetCultureInfo("pt-PT");
 
-            Assert.Equal("0=Doméstico;1=Não doméstico", Pairs(GetCustomersInfo.GetConditionConsumptionType(resources, pt)));
-            Assert.Equal("0=Doméstico;1=Pequeno negócio <10000;2=Industrial;3=Serviços", Pairs(GetCustomersInfo.GetConditionConsumptionType_GN(resources, pt)));
-            Assert.Equal("1=Diário;2=Semanal;3=Semanal opcional;4=Semanal sem feriados", Pairs(GetCustomersInfo.GetCycleType(resources, pt)));
-            Assert.Equal("1=Alta tensão;2=Baixa tensão;3=Muito alta tensão;4=Média tensão", Pairs(GetCustomersInfo.GetConsumptionSupplyVoltageType(resources, pt)));
-            Assert.Equal("0=;1=Monofásico;2=Trifásico", Pairs(GetCustomersInfo.GetPhases(resources, pt)));
-            Assert.Equal("0=Doméstico;1=Pequeno negócio ;2=Serviços", Pairs(GetTariffBean.GetUseType(resources, pt)));
+            Assert.Equal("0=Doméstico;1=Não doméstico", Lists.Pairs(GetCustomersInfo.GetConditionConsumptionType(resources, pt)));
+            Assert.Equal("0=Doméstico;1=Pequeno negócio <10000;2=Industrial;3=Serviços", Lists.Pairs(GetCustomersInfo.GetConditionConsumptionType_GN(resources, pt)));
+            Assert.Equal("1=Diário;2=Semanal;3=Semanal opcional;4=Semanal sem feriados", Lists.Pairs(GetCustomersInfo.GetCycleType(resources, pt)));
+            Assert.Equal("1=Alta tensão;2=Baixa tensão;3=Muito alta tensão;4=Média tensão", Lists.Pairs(GetCustomersInfo.GetConsumptionSupplyVoltageType(resources, pt)));
+            Assert.Equal("0=;1=Monofásico;2=Trifásico", Lists.Pairs(GetCustomersInfo.GetPhases(resources, pt)));
+            Assert.Equal("0=Doméstico;1=Pequeno negócio ;2=Serviços", Lists.Pairs(GetTariffBean.GetUseType(resources, pt)));
         }
     }
 }

@@ -16,9 +16,6 @@ namespace CalreRio.Portals.Data.Tests
             Db.Clear("Tariff Type", "Tariff", "Voltage", "Tariff Component", "Tariff Output Values", "Output", "Energy Tariff Type", "Energy Type");
         }
 
-        static string Pairs(DataTable table) => string.Join(";", table.Rows.Cast<DataRow>().Select(r => r["Value"] + "=" + r["Text"]));
-
-        static string Pairs(System.Collections.Generic.IEnumerable<DropDownListBean> list) => string.Join(";", list.Select(d => d.Value + "=" + d.Text));
 
         static void Tariff(string no, string type, string name, string voltage, string comm, int available = 1, int multicom = 0, int tariffType = 0, int useType = 0) =>
             Db.Insert("Tariff", "No_", no, "Tariff Code", type, "Tariff", name, "Voltage Code", voltage, "Commercialization Type Code", comm,
@@ -37,15 +34,15 @@ namespace CalreRio.Portals.Data.Tests
             Tariff("G1", "GAS", "Escalão 1", "BP", "GN", useType: 1);
             Tariff("E1", "2.0TD", "Peaje", "BT", "ELES");
 
-            Assert.Equal("BTN=Baixa tensão normal", Pairs(GetCustomersInfo.GetTariffTypeCode("EL")));
+            Assert.Equal("BTN=Baixa tensão normal", Lists.Pairs(GetCustomersInfo.GetTariffTypeCode("EL")));
             var byType = GetCustomersInfo.GetTariffCodeByTariffTypeCode("BTN").OrderBy(d => d.Value).ToList();
-            Assert.Equal("T1=Simples;T2=Bi-horaria", Pairs(byType));
+            Assert.Equal("T1=Simples;T2=Bi-horaria", Lists.Pairs(byType));
             Assert.Equal(("BT", "Baixa tensão", "Normal", "Social"), (byType[0].VoltageCode, byType[0].VoltageTypeDesc, byType[0].TariffTypeDesc, byType[1].TariffTypeDesc));
-            Assert.Equal("2.0TD=Peaje 2.0", Pairs(GetCustomersInfo.GetTariffTypeCode_ELES()));
-            Assert.Equal("E1=Peaje", Pairs(GetCustomersInfo.GetTariffCode_ELES("2.0TD")));
+            Assert.Equal("2.0TD=Peaje 2.0", Lists.Pairs(GetCustomersInfo.GetTariffTypeCode_ELES()));
+            Assert.Equal("E1=Peaje", Lists.Pairs(GetCustomersInfo.GetTariffCode_ELES("2.0TD")));
             Assert.Equal(4, GetTariffBean.GetTariffsList().Count);
-            Assert.Equal("BTN=Baixa tensão normal", Pairs(GetTariffBean.GetTariffTypeCodeByTariffAndTariffType("BT", 1)));
-            Assert.Equal("T1=Simples;T3=Multi", Pairs(GetTariffBean.GetTariffCodeByVoltage_TariffTypeCode_TariffType("BTN", "EL").OrderBy(d => d.Value)));
+            Assert.Equal("BTN=Baixa tensão normal", Lists.Pairs(GetTariffBean.GetTariffTypeCodeByTariffAndTariffType("BT", 1)));
+            Assert.Equal("T1=Simples;T3=Multi", Lists.Pairs(GetTariffBean.GetTariffCodeByVoltage_TariffTypeCode_TariffType("BTN", "EL").OrderBy(d => d.Value)));
             DropDownListBean gas = Assert.Single(GetTariffBean.GetTariffCode_GN("GAS", "GN", "1"));
             Assert.Equal(("G1", "Normal"), (gas.Value, gas.TariffTypeDesc));
         }
@@ -70,7 +67,7 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Equal("Tariff Output Values", GetTariffBean.GetOutputValuesTableName());
             Assert.Equal(new[] { 3.45m, 6.90m }.Select(v => v.ToString()), GetCustomersInfo.GetConTractedOutputByTariffCode("T1").Select(d => d.Value));
             Assert.Equal(10.35m.ToString(), GetCustomersInfo.GetContractOutputValueByCode("O1"));
-            Assert.Equal("P1=" + 0.15890000000000000000m, Pairs(GetCustomersInfo.GetTariffPricesByTariffCode("T1")));
+            Assert.Equal("P1=" + 0.15890000000000000000m, Lists.Pairs(GetCustomersInfo.GetTariffPricesByTariffCode("T1")));
             Assert.Equal(2, GetCustomersInfo.GetCount_ContractedOutput_ELES("3.0TD"));
         }
 
@@ -89,15 +86,15 @@ namespace CalreRio.Portals.Data.Tests
             Bc.Records("GetTariffCode_GN", "<T><R><_useType>1</_useType><Code>G1</Code><Description>Escalão 1</Description><TariffTypeDesc>Normal</TariffTypeDesc></R></T>");
             using (Bc.SaaS())
             {
-                Assert.Equal("BTN=Baixa tensão normal", Pairs(GetCustomersInfo.GetTariffTypeCode("EL")));
+                Assert.Equal("BTN=Baixa tensão normal", Lists.Pairs(GetCustomersInfo.GetTariffTypeCode("EL")));
                 Assert.Equal("Baixa tensão", Assert.Single(GetCustomersInfo.GetTariffCodeByTariffTypeCode("BTN")).VoltageTypeDesc);
                 Assert.Equal(6.9m.ToString(), Assert.Single(GetCustomersInfo.GetConTractedOutputByTariffCode("T1")).Value);
                 Assert.Equal("10.35", GetCustomersInfo.GetContractOutputValueByCode("O1"));
-                Assert.Equal("P1=0.1589", Pairs(GetCustomersInfo.GetTariffPricesByTariffCode("T1")));
+                Assert.Equal("P1=0.1589", Lists.Pairs(GetCustomersInfo.GetTariffPricesByTariffCode("T1")));
                 TariffBean tariff = Assert.Single(GetTariffBean.GetTariffsList());
                 Assert.Equal(("T1", "BTN", "Simples", "BT"), (tariff.TariffNumber, tariff.Type, tariff.Description, tariff.VoltageCode));
-                Assert.Equal("BTN=Baixa tensão normal", Pairs(GetTariffBean.GetTariffTypeCodeByTariffAndTariffType("BT", 0)));
-                Assert.Equal("T1=Simples", Pairs(GetTariffBean.GetTariffCodeByVoltage_TariffTypeCode_TariffType("BTN", "EL")));
+                Assert.Equal("BTN=Baixa tensão normal", Lists.Pairs(GetTariffBean.GetTariffTypeCodeByTariffAndTariffType("BT", 0)));
+                Assert.Equal("T1=Simples", Lists.Pairs(GetTariffBean.GetTariffCodeByVoltage_TariffTypeCode_TariffType("BTN", "EL")));
                 Assert.Equal("Normal", Assert.Single(GetTariffBean.GetTariffCode_GN("GAS", "GN", "1")).TariffTypeDesc);
             }
         }
