@@ -25,25 +25,30 @@ namespace CalreRio.Portals.Data.Tests
             ("Q12490", 2, "P2", "Escola", 0), ("35", 0, "C1", "Mensal", 0)
         };
 
-        [Fact]
-        public void EachCodeListReadsItsOwnRecordTypeFromTheMiscellaneousTable()
+        static void EachCodeListGivesItsActiveRecords()
         {
-            foreach (var (type, usedFor, code, description, inactive) in Misc)
-                Db.Insert("Miscelaneous Table", "Record Type", type, "Record Used For", usedFor, "Code", code, "Description", description, "Inactive", inactive);
-
             Assert.Equal("01110:Cereais", string.Join(";", GetCustomersInfo.GetCAECodeList("EL").Select(c => c.CAECode + ":" + c.CAEDescription)));
-            Assert.Equal("35220", Assert.Single(GetCustomersInfo.GetCAECodeList("GN")).CAECode);
             Assert.Equal("E01", Assert.Single(GetCustomersInfo.GetCAECodeList_ELES()).CAECode);
             Assert.Equal("Cereais", GetCustomersInfo.GetCAEDescriptionByCAECode("01110"));
-            Assert.Equal("", GetCustomersInfo.GetCAEDescriptionByCAECode("99999"));
             Assert.Equal("Agricultura", GetCustomersInfo.GetCAEDescriptionByCAECode_ELES("E01"));
             Assert.Equal("Q1=Normal", Lists.Pairs(GetCustomersInfo.GetCustomerConditionCode()));
             Assert.Equal("P1=Hospital", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
             Assert.Equal("S1=Oxigénio", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode()));
             Assert.Equal("P2=Escola", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
             Assert.Equal("S2=Ventilador", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
-            Assert.Equal("C1:Mensal", string.Join(";", GetCustomersInfo.GetCycleType_ELES().Select(c => c.Value + ":" + c.Text)));
+            Assert.Equal("C1=Mensal", Lists.Pairs(GetCustomersInfo.GetCycleType_ELES()));
             Assert.Equal("01110=Cereais", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
+        }
+
+        [Fact]
+        public void EachCodeListReadsItsOwnRecordTypeFromTheMiscellaneousTable()
+        {
+            foreach (var (type, usedFor, code, description, inactive) in Misc)
+                Db.Insert("Miscelaneous Table", "Record Type", type, "Record Used For", usedFor, "Code", code, "Description", description, "Inactive", inactive);
+
+            EachCodeListGivesItsActiveRecords();
+            Assert.Equal("35220", Assert.Single(GetCustomersInfo.GetCAECodeList("GN")).CAECode);
+            Assert.Equal("", GetCustomersInfo.GetCAEDescriptionByCAECode("99999"));
             Assert.Equal("01110=Cereais;99999=Extinto", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", null)));
         }
 
@@ -67,17 +72,7 @@ namespace CalreRio.Portals.Data.Tests
             Bc.Records("GetTemplateModelCode", "<Templates><T><Code>TPL1</Code><Description>Cliente particular</Description></T></Templates>");
             using (Bc.SaaS())
             {
-                Assert.Equal("01110:Cereais", string.Join(";", GetCustomersInfo.GetCAECodeList("EL").Select(c => c.CAECode + ":" + c.CAEDescription)));
-                Assert.Equal("E01", Assert.Single(GetCustomersInfo.GetCAECodeList_ELES()).CAECode);
-                Assert.Equal("Cereais", GetCustomersInfo.GetCAEDescriptionByCAECode("01110"));
-                Assert.Equal("Agricultura", GetCustomersInfo.GetCAEDescriptionByCAECode_ELES("E01"));
-                Assert.Equal("Q1=Normal", Lists.Pairs(GetCustomersInfo.GetCustomerConditionCode()));
-                Assert.Equal("P1=Hospital", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode()));
-                Assert.Equal("S1=Oxigénio", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode()));
-                Assert.Equal("P2=Escola", Lists.Pairs(GetCustomersInfo.GetPriorityCustomerCode_GN()));
-                Assert.Equal("S2=Ventilador", Lists.Pairs(GetCustomersInfo.GetSpecialNeedCode_GN()));
-                Assert.Equal("C1", Assert.Single(GetCustomersInfo.GetCycleType_ELES()).Value);
-                Assert.Equal("01110=Cereais", Lists.Pairs(GetProposalsData.GetMiscelaneousTableData("T10051", "0", false)));
+                EachCodeListGivesItsActiveRecords();
                 Assert.Equal("DOM=Doméstico", Lists.Pairs(GetCustomersInfo.GetConditionDGGE()));
                 Assert.Equal("TPL1=Cliente particular", Lists.Pairs(GetCustomersInfo.GetTemplateModelCode()));
             }
