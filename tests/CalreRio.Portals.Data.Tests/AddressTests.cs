@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Linq;
 using CalreRio.Portals.Data.DataTypes;
 using CalreRio.Portals.Data.GetData;

@@ -1,4 +1,3 @@
-using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Resources;
