@@ -6,7 +6,8 @@
 // Both read the data file {Procedure}.xml from the first data folder that has it: a root element
 // holding one element per record, whose child elements are the record's fields. The records kept
 // are those whose fields equal the request's properties of the same name, in any case (a property
-// that is null or empty, or that no record has, does not filter). The answer is the kept records under the
+// that is null or empty, or that no record has, does not filter; a login's Password always filters,
+// even when it is empty). The answer is the kept records under the
 // file's root, as XML encoded in Base64; with the root attribute single="true" the first kept
 // record itself is the document; with text="Field" the answer is that field's text, unencoded, or
 // an empty text when no record is kept. A list with no kept record answers "-1", as Business
@@ -95,7 +96,7 @@ public static class Program
         if (file == null) return null;
         XElement root = XDocument.Load(file).Root;
         var records = root.Elements().ToList();
-        var filters = request.Where(p => !string.IsNullOrEmpty(p.Value) && records.Any(r => Field(r, p.Key) != null)).ToList();
+        var filters = request.Where(p => (!string.IsNullOrEmpty(p.Value) || p.Key == "Password") && records.Any(r => Field(r, p.Key) != null)).ToList();
         var kept = records.Where(r => filters.All(f => Field(r, f.Key) != null
             && string.Equals(Field(r, f.Key).Value, f.Value, StringComparison.OrdinalIgnoreCase))).ToList();
         string text = (string)root.Attribute("text");

@@ -142,7 +142,7 @@ CREATE TABLE "cronus$utilities contract" (
   "commission value" nav_decimal, "consumption local no_" nav_text, "customer no_" nav_text, "no_" nav_text,
   "proposal end date" nav_datetime, "proposal start date" nav_datetime, "scoring" nav_decimal,
   "state" nav_int, "supply cpe" nav_text, "tariff code" nav_text, "tariff type code" nav_text,
-  "utilities supply no_" nav_text);
+  "utilities supply no_" nav_text, "supply starting date" nav_datetime, "end date" nav_datetime);
 CREATE TABLE "cronus$utilities contract documents" (
   "contract no_" nav_text, "document" nav_blob, "document extension" nav_text, "document id" nav_int,
   "document name" nav_text, "document note" nav_text);

@@ -21,7 +21,7 @@ namespace CalreRio.Portals.Data.Tests
             Document("Sales Cr_Memo Header", "CM1", "K1", "", 2, 3, 0, -10m, 0m, DateTime.Today.AddDays(20));
             Document("Sales Invoice Header", "INV2", "", "MK1", 3, 2, 1, 70m, 0m, DateTime.Today.AddDays(20));
             Document(null, "PA1-01", "K1", "", 4, 2, 1, 15m, 0m, DateTime.Today.AddDays(20));
-            Db.Insert("Utilities Contract", "No_", "K1", "Customer No_", "C0001");
+            Db.Insert("Utilities Contract", "No_", "K1", "Customer No_", "C0001", "Supply Starting Date", LastMonth);
         }
 
         static void Document(string header, string no, string contract, string multicom, int entry, int type, int open, decimal amount, decimal paid, DateTime due)
@@ -98,6 +98,9 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Null(byContract.Single(i => i.DocumentNumber == "PA1-01").StartingDate);
             Assert.Equal(new[] { "INV1", "INV2" }, GetInvoicesInfo.GetInvoicesBySearch("DOCUMENT$INVOICE|INV%").Select(i => i.DocumentNumber).OrderBy(x => x));
             Assert.Equal("INV2", Assert.Single(GetInvoicesInfo.GetInvoicesBySearch("CLIENT$C0001;DOCUMENT$INVOICE|INV2")).DocumentNumber);
+            Db.Insert("Utilities Contract", "No_", "K2", "Customer No_", "C0001", "Supply Starting Date", LastMonth.AddYears(-1));
+            Document("Sales Invoice Header", "INV3", "K2", "", 5, 2, 1, 30m, 0m, DateTime.Today.AddDays(20));
+            Assert.Equal(new[] { "INV1", "PA1-01" }, GetInvoicesInfo.GetInvoicesBySearch("SUPPLYSTARTINGDATE$" + LastMonth.ToString("MM/dd/yyyy") + "|").Select(i => i.DocumentNumber).OrderBy(x => x));
 
             InvoicesBean collected = Assert.Single(GetInvoicesInfo.GetCollectionInvoicesById("PA1-01,"));
             Assert.Equal(("Prestação", 15m, "Pendente"), (collected.DocumentType, collected.Value.Value, collected.Pending));

@@ -73,6 +73,8 @@ namespace CalreRio.Portals.Data.Tests
                 Assert.Equal("Agente Sete", agent.AgentName);
                 Assert.Equal("AG08", agent.TeamAgents);
                 Assert.Null(DoLogin.LoginAgent("AG07", "wrong"));
+                Assert.Null(DoLogin.LoginAgent("AG07", ""));
+                Assert.Null(DoLogin.LoginAgent("", ""));
             }
         }
 
@@ -89,6 +91,8 @@ namespace CalreRio.Portals.Data.Tests
                 Assert.Equal("Maria", client.ClientName);
                 Assert.Equal("m@example.com", client.ClientEmail);
                 Assert.Null(DoLogin.Login("C0009", "wrong"));
+                Assert.Null(DoLogin.Login("C0009", ""));
+                Assert.Null(DoLogin.Login("", ""));
             }
         }
     }
