@@ -70,10 +70,10 @@ namespace CalreRio.Portals.Data.Helpers
             string encryptPassword = null;
             if (connString.LastIndexOf("Password=") >= 0)
             {
-                // Everything after the last "Password=" (9 characters) is taken as the cipher
-                // text, so the password must be the final entry with no trailing ";". With no
-                // Password entry, null reaches Decrypt and FromBase64String throws.
-                encryptPassword = connString.Substring(connString.LastIndexOf("Password=") + 9);
+                // The text after the last "Password=" (9 characters), up to the next ";", is the
+                // cipher text (Base64 holds no ";"). With no Password entry, null reaches Decrypt
+                // and FromBase64String throws.
+                encryptPassword = connString.Substring(connString.LastIndexOf("Password=") + 9).Split(';')[0];
             }
 
             SqlConnectionStringBuilder csBuilder = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["navision"].ConnectionString);
