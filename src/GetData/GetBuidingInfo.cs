@@ -143,15 +143,14 @@ namespace CalreRio.Portals.Data.GetData
 
                     sqlCmdBuilder.Append("left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesParish")) + values.Item4 + @"] Up on Se.[District Code] = Up.[District Code] and Se.[County Code] = Up.[County Code] and Se.[Parish Code] = Up.[Code]
                                     left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesLocality")) + values.Item4 + @"] Ul on Se.[District Code] = Ul.[District Code] and Se.[County Code] = Ul.[County Code] and Se.[Parish Code] = Ul.[Parish Code] and Se.[Locality Code] = Ul.[Code]
-                                    WHERE Bu.[Street No_] = Se.[No_] and ");
+                                    WHERE Bu.[Street No_] = Se.[No_] ");
 
-                    // The WHERE opens with "... and ", so a country other than ES or PT leaves a
-                    // trailing "and". If a dist filter follows, the result is "and and", which
-                    // fails to parse, throws, and gives an empty list.
+                    // Each filter opens with its own "and", so a country other than ES or PT adds
+                    // no condition and the query stays valid.
                     if (countryRegionCode == "ES")
-                        sqlCmdBuilder.Append("Se.[Country_Region Code] = 'ES' ");
+                        sqlCmdBuilder.Append("and Se.[Country_Region Code] = 'ES' ");
                     else if (countryRegionCode == "PT")
-                        sqlCmdBuilder.Append("Se.[Country_Region Code] = 'PT' ");
+                        sqlCmdBuilder.Append("and Se.[Country_Region Code] = 'PT' ");
 
                     // The filter clauses and the parameters added below must be kept under the
                     // same conditions. A placeholder with no parameter, or the reverse, breaks the

@@ -445,7 +445,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 if (config.IsSaaS == true)
                 {
-                    var jsonSend = (new { tariffCode = tariffCode });
+                    var jsonSend = (new { tariffCode = HttpUtility.HtmlDecode(tariffCode) });
                     var jsonResult = Task.Run(() => GetData.ProcessData.CallBusinessCentralWS(config, new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(jsonSend, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json"), config.WSAgentPortal, "GetConTractedOutputByTariffCode")).Result;
 
                     if (string.IsNullOrEmpty(jsonResult) || jsonResult == "ERROR")
@@ -1151,7 +1151,7 @@ namespace CalreRio.Portals.Data.GetData
                         var AgentNo = HttpContext.Current.Session["AgentID"] as string;
 
                         // Masking runs before HtmlEncode so that the '*' count matches the raw
-                        // text length. PostCode is masked but is not encoded.
+                        // text length.
                         if (AgentNo != agentNo.Item(i).InnerText && AgentMaskOtherCustContacts == true)
                         {
                             Address = MaskText(Address, ' ', 3);
@@ -1171,7 +1171,7 @@ namespace CalreRio.Portals.Data.GetData
                             ClientEmail = HttpUtility.HtmlEncode(Email),
                             ClientAddress = HttpUtility.HtmlEncode(Address),
                             ClientAddress2 = HttpUtility.HtmlEncode(Address2),
-                            ClientPostCode = PostCode + " " + HttpUtility.HtmlEncode(City),
+                            ClientPostCode = HttpUtility.HtmlEncode(PostCode) + " " + HttpUtility.HtmlEncode(City),
                             ClientCellPhone = HttpUtility.HtmlEncode(CellPhoneNumber),
                             AgentNo = agentNo.Item(i).InnerText,
                             ClientPaymentTermsCode = paymentTermsCode.Item(i).InnerText,
@@ -1257,7 +1257,7 @@ namespace CalreRio.Portals.Data.GetData
                             ClientEmail = HttpUtility.HtmlEncode(Email),
                             ClientAddress = HttpUtility.HtmlEncode(Address),
                             ClientAddress2 = HttpUtility.HtmlEncode(Address2),
-                            ClientPostCode = PostCode + " " + HttpUtility.HtmlEncode(City),
+                            ClientPostCode = HttpUtility.HtmlEncode(PostCode) + " " + HttpUtility.HtmlEncode(City),
                             ClientCellPhone = HttpUtility.HtmlEncode(CellPhonenumber),
                             AgentNo = AgentNo_,
                             ClientPaymentTermsCode = obj["Payment Terms Code"].ToString(),
@@ -1362,7 +1362,7 @@ namespace CalreRio.Portals.Data.GetData
                                                             "from " +
                                                                 "\r\n                                    [" + QH.Item2 + "$" + GenericMethods.RenameSqlObject(QH.Item3.GetString("PortalsTemplates")) + QH.Item4 + "] pt" +
                                                                 "\r\n                                    left outer join [" + QH.Item2 + "$Config_ Template Header" + QH.Item5 + "] cth " +
-                                                                    "\r\n                                        on pt.[Template No_] = cth.Code and pt.[Used For] = '1' and cth.[Table ID]= '18'");
+                                                                    "\r\n                                        on pt.[Template No_] = cth.Code and cth.[Table ID]= '18' where pt.[Used For] = '1'");
 
                     SqlDataSource dataSource = new SqlDataSource
                     {
@@ -1842,7 +1842,7 @@ namespace CalreRio.Portals.Data.GetData
                             AgentNo = agentNo.Item(i).InnerText,
                             ClientAddress = HttpUtility.HtmlEncode(address.Item(i).InnerText),
                             ClientAddress2 = HttpUtility.HtmlEncode(address2.Item(i).InnerText),
-                            ClientPostCode = postCode.Item(i).InnerText,
+                            ClientPostCode = HttpUtility.HtmlEncode(postCode.Item(i).InnerText),
                             ClientCellPhone = HttpUtility.HtmlEncode(cellPhone.Item(i).InnerText),
                             ClientPaymentTermsCode = paymentTermsCode.Item(i).InnerText
                         });
@@ -1918,7 +1918,7 @@ namespace CalreRio.Portals.Data.GetData
                             ClientAddress = HttpUtility.HtmlEncode(obj["Address"].ToString()),
                             AgentNo = obj["Agent No_"].ToString(),
                             ClientAddress2 = HttpUtility.HtmlEncode(obj["Address 2"].ToString()),
-                            ClientPostCode = obj["Post Code"].ToString(),
+                            ClientPostCode = HttpUtility.HtmlEncode(obj["Post Code"].ToString()),
                             ClientCellPhone = HttpUtility.HtmlEncode(obj["Cell Phone No_"].ToString()),
                             ClientPaymentTermsCode = obj["Payment Terms Code"].ToString()
                         });
@@ -2275,7 +2275,7 @@ namespace CalreRio.Portals.Data.GetData
                         ClientEmail = HttpUtility.HtmlEncode(Email),
                         ClientAddress = HttpUtility.HtmlEncode(Address),
                         ClientAddress2 = HttpUtility.HtmlEncode(Address2),
-                        ClientPostCode = PostCode + " " + HttpUtility.HtmlEncode(City),
+                        ClientPostCode = HttpUtility.HtmlEncode(PostCode) + " " + HttpUtility.HtmlEncode(City),
                         ClientCellPhone = HttpUtility.HtmlEncode(CellPhonenumber),
                         AgentNo = AgentNo_,
                         ClientPaymentTermsCode = obj["Payment Terms Code"].ToString(),
@@ -2366,7 +2366,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 if (config.IsSaaS == true)
                 {
-                    var jsonSend = (new { tariffCode = tariffCode });
+                    var jsonSend = (new { tariffCode = HttpUtility.HtmlDecode(tariffCode) });
                     var jsonResult = Task.Run(() => GetData.ProcessData.CallBusinessCentralWS(config, new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(jsonSend, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json"), config.WSAgentPortal, "GetTariffPricesByTariffCode")).Result;
 
                     if (string.IsNullOrEmpty(jsonResult) || jsonResult == "ERROR")

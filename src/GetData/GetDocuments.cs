@@ -261,7 +261,7 @@ namespace CalreRio.Portals.Data.GetData
                             Description = cDescriptionList.Item(i).InnerText,
                             Download = cMessageList.Item(i).InnerText,
                             Extension = cExtensionList.Item(i).InnerText,
-                            Template = System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(cTemplateList.Item(i).InnerText))
+                            Template = cTemplateList.Item(i).InnerText
                         });                           
                     }
                 }
@@ -420,7 +420,7 @@ namespace CalreRio.Portals.Data.GetData
                     content = "application/zip";
                     break;
                 case "txt":
-                    content = "plain/text";
+                    content = "text/plain";
                     break;
                 case "jpeg":
                     content = "image/jpeg";

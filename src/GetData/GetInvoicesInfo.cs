@@ -1369,10 +1369,9 @@ namespace CalreRio.Portals.Data.GetData
                         string itemValueDecoded;
 
                         isContractIn = true;
-                        // The value is upper-cased before the prefix test, while the prefix
-                        // literal is lower-case, so the multi-contract branch is not reached for a
-                        // lower-case "mc|".
-                        if (inputFilterClause[i].Split('$')[1].ToUpper().StartsWith("mc|"))
+                        // As in the other contract methods, a "mc|" prefix selects the
+                        // multi-contract column; GetContractNumber strips it from the value.
+                        if (inputFilterClause[i].Split('$')[1].StartsWith("mc|"))
                         {
                             if (queryHelpers.Item1 == "ON")
                             {
@@ -1401,7 +1400,7 @@ namespace CalreRio.Portals.Data.GetData
                         }             
 
                         // Decode Value
-                        itemValueDecoded = inputFilterClause[i].Split('$')[1].ToUpper();
+                        itemValueDecoded = GetContractNumber(inputFilterClause[i].Split('$')[1]).ToUpper();
                         string parameterName = AddSearchParameter(searchParameters, itemValueDecoded);
                         // Values are compared with LIKE, so '%' and '_' typed by the user act as
                         // wildcards. A contract value without wildcards needs an exact match.

@@ -21,8 +21,9 @@ namespace CalreRio.Portals.Data.GetData
             var xmlDoc = new XmlDocument();
             // XmlResolver is null so external entities and DTD references in the culture file are
             // not fetched.
-            var reader = new XmlTextReader(filePath) { XmlResolver = null };
-            var cultures = XDocument.Load(reader);
+            XDocument cultures;
+            using (var reader = new XmlTextReader(filePath) { XmlResolver = null })
+                cultures = XDocument.Load(reader);
             var mincultures = cultures.Descendants("Culture");
             foreach (var item in mincultures)
             {

@@ -160,11 +160,10 @@ namespace CalreRio.Portals.Data.GetData
                     // Each name must match its @ParameterN placeholder in the query text above.
                     dataSrc.SelectParameters.Add("Parameter1", PodId);
                     dataSrc.SelectParameters.Add("Parameter2", ClientId);
-                    // ToShortDateString uses the current thread culture, so the string SQL Server
-                    // receives and converts depends on the server culture. Only the date part is
-                    // sent, without the time.
-                    dataSrc.SelectParameters.Add("Parameter3", ReadDate.ToShortDateString());
-                    dataSrc.SelectParameters.Add("Parameter4", PreviousReadDate.ToShortDateString());
+                    // The dates go as typed date parameters, so SQL Server's date format plays no
+                    // part. Only the date part is sent, without the time.
+                    dataSrc.SelectParameters.Add("Parameter3", TypeCode.DateTime, ReadDate.ToShortDateString());
+                    dataSrc.SelectParameters.Add("Parameter4", TypeCode.DateTime, PreviousReadDate.ToShortDateString());
                     dataSrc.SelectParameters.Add("Parameter5", ReadType);
                     dataSrc.SelectParameters.Add("Parameter6", CommercializationTypeCode);
 

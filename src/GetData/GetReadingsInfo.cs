@@ -503,7 +503,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                string results = null;
+                string results = "#f1c40f|#f39c12";
                 var currentDate = DateTime.UtcNow.Date;
                 var cc = GetDataAux.GetClientConfig();
 
@@ -543,13 +543,11 @@ namespace CalreRio.Portals.Data.GetData
                 var results2 = (DataView)sqlDs.Select(DataSourceSelectArguments.Empty);
                 foreach (DataRowView row in results2)
                 {
-                    // With several matching rows the last one read wins. With none, null is
-                    // returned instead of the default colours, and a NULL colour column makes the
-                    // cast throw into the default.
+                    // With several matching rows the last one read wins. With none, the default
+                    // colours stay, and a NULL colour column makes the cast throw into the default.
                     results = (string)row["Misc Color 6"] + "|" + (string)row["Misc Color 7"];
                 }
 
-                // May be null, see above.
                 return results;
             }
             catch (Exception)
@@ -669,11 +667,9 @@ namespace CalreRio.Portals.Data.GetData
                 finalDate = new DateTime(dateAux.Year, dateAux.Month, dateAux.Day);
                 finalDate = finalDate.AddDays(-1);
 
-                // Strips the last 8 characters of the current-culture date/time text to keep only
-                // the date part; this depends on the time portion being exactly 8 characters (e.g.
-                // " 00:00:00"), so a culture with a different time format will cut the wrong part.
-                string stringInitialDate = Convert.ToString(initialDate).Remove(Convert.ToString(initialDate).Length - 8);
-                string stringFinalDate = Convert.ToString(finalDate).Remove(Convert.ToString(finalDate).Length - 8);
+                // The date part only, in the current culture's short date format.
+                string stringInitialDate = initialDate.ToShortDateString();
+                string stringFinalDate = finalDate.ToShortDateString();
 
                 return "TRUE|" + stringInitialDate + "|" + stringFinalDate;
             }
@@ -694,7 +690,7 @@ namespace CalreRio.Portals.Data.GetData
             {
                 // Unlike GetChartColors, this version always queries SQL and has no web service
                 // path; ContractID is not used in the query.
-                string results = null;
+                string results = "#f1c40f|#f39c12";
                 var currentDate = DateTime.UtcNow.Date;
 
                 var meta = GenericMethods.GetQueryHelpers();

@@ -362,10 +362,10 @@ namespace CalreRio.Portals.Data.GetData
             //Do the querry
             Tuple<string, string, ResourceManager, string, string> queryHelpers = GenericMethods.GetQueryHelpers();
 
-            // GetQueryHelpers returns null only here, and this branch then reads
-            // queryHelpers.Item3.
+            // Without query helpers there is no resource manager to read, so the default
+            // layout's name is returned.
             if (queryHelpers == null)
-                return GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("TariffOutputValues"));
+                return GenericMethods.RenameSqlObject(Resources.TableNames.TariffOutputValues);
             else
             {
                 //If it fails, just return the "Tariff Output Values"

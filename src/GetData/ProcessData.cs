@@ -35,12 +35,13 @@ namespace CalreRio.Portals.Data.GetData
         {
             Uri uri = new Uri(baseODataURL.Replace("{baseURL}", clientConfig.BaseURL).Replace("{serviceName}", serviceName).Replace("{procedureName}", procedureName));
             string returnString;
+            // Each call makes its own client (and handler) and response; both are disposed at the end.
+            HttpClient client = null;
+            HttpResponseMessage response = null;
             // Any exception, whether from token, network or JSON, becomes "ERROR", just as a
             // non-success status does.
             try
             {
-                HttpClient client;
-
                 //If the connection with the business central is in 'token' mode, we have to get it first and pass it in the header
                 if (clientConfig.NeedsToken)
                 {
@@ -77,7 +78,7 @@ namespace CalreRio.Portals.Data.GetData
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 // The company header selects the Business Central company the procedure runs
                 // against.
-                HttpResponseMessage response = await client.PostAsync(uri, stringContent).ConfigureAwait(true);
+                response = await client.PostAsync(uri, stringContent).ConfigureAwait(true);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -101,6 +102,11 @@ namespace CalreRio.Portals.Data.GetData
             catch (Exception)
             {
                 return "ERROR";
+            }
+            finally
+            {
+                response?.Dispose();
+                client?.Dispose();
             }
         }
         #endregion

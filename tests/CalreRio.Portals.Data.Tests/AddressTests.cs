@@ -102,6 +102,7 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Equal(new DateTime(2020, 5, 4), buildings[0].MatricialDeclarationDate);
             Assert.Null(buildings[1].MatricialDeclarationDate);
             Assert.Empty(GetBuidingInfo.GetAddressToCreateCPE("12", "", "", "", "PT"));
+            Assert.Equal(2, GetBuidingInfo.GetAddressToCreateCPE("11", "", "", "", "").Count);
         }
 
         [Fact]

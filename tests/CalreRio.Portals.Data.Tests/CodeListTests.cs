@@ -56,6 +56,7 @@ namespace CalreRio.Portals.Data.Tests
         {
             Db.Insert("Consumer Type", "Code", "DOM", "Description", "Doméstico");
             Db.Insert("Portals Templates", "Template No_", "TPL1", "Used For", 1);
+            Db.Insert("Portals Templates", "Template No_", "TPL2", "Used For", 2);
             Db.Insert("Config_ Template Header", "Code", "TPL1", "Description", "Cliente particular", "Table ID", 18);
 
             Assert.Equal("DOM=Doméstico", Lists.Pairs(GetCustomersInfo.GetConditionDGGE()));

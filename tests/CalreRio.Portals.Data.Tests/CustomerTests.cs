@@ -60,6 +60,9 @@ namespace CalreRio.Portals.Data.Tests
 
             Page.AgentSession("AG01", false);
             Assert.Equal("maria.silva@mail.com", GetCustomersInfo.IsExistingClient("C0002").ClientEmail);
+
+            Db.Insert("Customer", "No_", "C0004", "Agent No_", "AG01", "Post Code", "1000-001<br>");
+            Assert.Equal("1000-001&lt;br&gt; ", GetCustomersInfo.IsExistingClient("C0004").ClientPostCode);
         }
 
         [Fact]
@@ -78,12 +81,15 @@ namespace CalreRio.Portals.Data.Tests
         {
             Bc.Records("IsExistingClient", @"<Customers><C><clientID>C0009</clientID><No>C0009</No><Name>Rui</Name><VATRegistrationNo>PT1</VATRegistrationNo>
                 <PhoneNo>912 345 678</PhoneNo><EMail>rui.costa@mail.pt</EMail><Address>Avenida Central</Address><Address2></Address2><PostCode>1000-001</PostCode>
-                <PaymentTermsCode>30D</PaymentTermsCode><PaymentMethodCode>DD</PaymentMethodCode><CellPhoneNo>9</CellPhoneNo><AgentNo>AG02</AgentNo></C></Customers>");
+                <PaymentTermsCode>30D</PaymentTermsCode><PaymentMethodCode>DD</PaymentMethodCode><CellPhoneNo>9</CellPhoneNo><AgentNo>AG02</AgentNo></C>
+                <C><clientID>C0010</clientID><No>C0010</No><Name>Ana</Name><VATRegistrationNo>PT2</VATRegistrationNo><PhoneNo></PhoneNo><EMail></EMail><Address></Address><Address2></Address2>
+                <PostCode>1000-001&lt;br&gt;</PostCode><PaymentTermsCode></PaymentTermsCode><PaymentMethodCode></PaymentMethodCode><CellPhoneNo></CellPhoneNo><AgentNo>AG02</AgentNo></C></Customers>");
             Bc.Records("GetCityByPostCode", @"<PostCodes text=""City""><P><PostCode>1000-001</PostCode><City>Lisboa</City></P></PostCodes>");
             using (Bc.SaaS())
             {
                 Page.AgentSession("AG02", true);
                 Assert.Equal(("Avenida Central", "1000-001 Lisboa"), (GetCustomersInfo.IsExistingClient("C0009").ClientAddress, GetCustomersInfo.IsExistingClient("C0009").ClientPostCode));
+                Assert.Equal("1000-001&lt;br&gt; ", GetCustomersInfo.IsExistingClient("C0010").ClientPostCode);
 
                 Page.AgentSession("AG01", true);
                 ClientBean masked = GetCustomersInfo.IsExistingClient("C0009");

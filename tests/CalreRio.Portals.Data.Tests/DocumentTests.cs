@@ -55,7 +55,7 @@ namespace CalreRio.Portals.Data.Tests
             {
                 Assert.Equal("contrato.pdf", Assert.Single(GetDocuments.GetUtilitiesDocument()).Name);
                 Assert.Equal("3", Assert.Single(GetDocuments.GetContractDocument("K1")).Code);
-                Assert.Equal("JVBERi0=", Encoding.Unicode.GetString(Convert.FromBase64String(Assert.Single(GetDocuments.GetAdhesionDocument("K1")).Template)));
+                Assert.Equal("%PDF-", Encoding.ASCII.GetString(Convert.FromBase64String(Assert.Single(GetDocuments.GetAdhesionDocument("K1")).Template)));
                 Assert.Equal(7, GetDocuments.GetDocumentMaxSize());
             }
         }

@@ -99,8 +99,9 @@ namespace CalreRio.Portals.Data.Tests
             Assert.Equal(new[] { "INV1", "INV2" }, GetInvoicesInfo.GetInvoicesBySearch("DOCUMENT$INVOICE|INV%").Select(i => i.DocumentNumber).OrderBy(x => x));
             Assert.Equal("INV2", Assert.Single(GetInvoicesInfo.GetInvoicesBySearch("CLIENT$C0001;DOCUMENT$INVOICE|INV2")).DocumentNumber);
             Db.Insert("Utilities Contract", "No_", "K2", "Customer No_", "C0001", "Supply Starting Date", LastMonth.AddYears(-1));
-            Document("Sales Invoice Header", "INV3", "K2", "", 5, 2, 1, 30m, 0m, DateTime.Today.AddDays(20));
+            Document("Sales Invoice Header", "INV3", "K2", "MK3", 5, 2, 1, 30m, 0m, DateTime.Today.AddDays(20));
             Assert.Equal(new[] { "INV1", "PA1-01" }, GetInvoicesInfo.GetInvoicesBySearch("SUPPLYSTARTINGDATE$" + LastMonth.ToString("MM/dd/yyyy") + "|").Select(i => i.DocumentNumber).OrderBy(x => x));
+            Assert.Equal("INV3", Assert.Single(GetInvoicesInfo.GetInvoicesBySearch("CONTRACT$mc|MK3")).DocumentNumber);
 
             InvoicesBean collected = Assert.Single(GetInvoicesInfo.GetCollectionInvoicesById("PA1-01,"));
             Assert.Equal(("Prestação", 15m, "Pendente"), (collected.DocumentType, collected.Value.Value, collected.Pending));

@@ -82,6 +82,7 @@ namespace CalreRio.Portals.Data.Tests
             Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("pt-PT");
             try
             {
+                Assert.Single(GetReadingsData.GetReadings("C0001", "PT0001", new DateTime(2026, 11, 30), new DateTime(2026, 10, 31), "R", "EL"));
                 string[] period = GetReadingsInfo.GetRecommendedReadingCommunicationPeriod("L1").Split('|');
                 Assert.Equal(new[] { "TRUE", invoicing.AddDays(-6).ToShortDateString(), invoicing.AddDays(-1).ToShortDateString() }, period.Select(p => p.Trim()));
                 Assert.Equal("FALSE|dd/mm/aaaa|dd/mm/aaaa", GetReadingsInfo.GetRecommendedReadingCommunicationPeriod("L2"));

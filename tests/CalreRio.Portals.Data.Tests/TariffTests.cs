@@ -64,6 +64,17 @@ namespace CalreRio.Portals.Data.Tests
             Db.Insert("Energy Type", "Code", "Q1", "Reactive Energy", 1);
 
             Assert.Equal("Tariff Output Values", GetTariffBean.GetOutputValuesTableName());
+            Settings.Set("Extension Mode", "ON");
+            Settings.Set("CalreRio Extension ID", "");
+            try
+            {
+                Assert.Equal("Tariff Output Values", GetTariffBean.GetOutputValuesTableName());
+            }
+            finally
+            {
+                Settings.Set("Extension Mode", "OFF");
+                Settings.Set("CalreRio Extension ID", null);
+            }
             Assert.Equal(new[] { 3.45m, 6.90m }.Select(v => v.ToString()), GetCustomersInfo.GetConTractedOutputByTariffCode("T1").Select(d => d.Value));
             Assert.Equal(10.35m.ToString(), GetCustomersInfo.GetContractOutputValueByCode("O1"));
             Assert.Equal("P1=" + 0.15890000000000000000m, Lists.Pairs(GetCustomersInfo.GetTariffPricesByTariffCode("T1")));
