@@ -118,7 +118,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return lstDocumentBean;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return new List<DocumentBean>();
             }
@@ -214,7 +214,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return lstDocumentBean;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return new List<DocumentBean>();
             }
@@ -316,7 +316,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return lstDocumentBean;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return new List<DocumentBean>();
             }
@@ -389,7 +389,7 @@ namespace CalreRio.Portals.Data.GetData
                     return maxSize;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return 0;
             }

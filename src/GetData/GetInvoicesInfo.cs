@@ -167,7 +167,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return my2Invoices;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<InvoicesBean> { };
             }
@@ -413,7 +413,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return myContractInvoices;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<InvoicesBean> { };
             }
@@ -613,7 +613,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return myBillingPerMonth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -790,7 +790,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return myBillingPerMonth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -992,7 +992,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return myBillingPerMonth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -1314,7 +1314,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return totalValVolQuantity;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -1892,7 +1892,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return myBillingPerMonth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<InvoicesBean> { };
             }
@@ -2141,7 +2141,7 @@ namespace CalreRio.Portals.Data.GetData
                 }
                 return myBillingPerMonth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<InvoicesBean> { };
             }

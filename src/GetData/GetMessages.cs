@@ -154,7 +154,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 return list;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<MessagesBean>();
             }
@@ -314,7 +314,7 @@ namespace CalreRio.Portals.Data.GetData
                 }
                 return list;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<MessagesBean>();
             }
