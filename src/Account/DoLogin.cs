@@ -193,7 +193,6 @@ namespace CalreRio.Portals.Data.Account
 					}
 					foreach (DataRowView dataRowView in dataView)
 					{
-						bool flag = dataRowView["Allow Reg_ Elect_ ES Contracts"].ToString() == "1";
 						agentBean.AgentID = dataRowView["No_"].ToString();
 						agentBean.AgentPassword = dataRowView["Agents Portal Password"].ToString();
 						agentBean.AllowCheckManageContracts = dataRowView["Allow Check Manage Contracts"].ToString() == "1";
@@ -212,7 +211,7 @@ namespace CalreRio.Portals.Data.Account
 						agentBean.AllowChangeTariff = dataRowView["Allow Change Tariff"].ToString() == "1";
 						agentBean.AllowRegisterCollections = dataRowView["Allow Register Collections"].ToString() == "1";
 						agentBean.AllowViewCommission = dataRowView["Allow Check Commissions"].ToString() == "1";
-						agentBean.AllowRegisterContracts_ELES = flag;
+						agentBean.AllowRegisterContracts_ELES = dataRowView["Allow Reg_ Elect_ ES Contracts"].ToString() == "1";
 						agentBean.MaskOtherCustContacts = dataRowView["Mask Other Cust_ Contacts"].ToString() == "1";
 						agentBean.AutomaticA2 = dataRowView["Automatic A2"].ToString() == "1";
 						agentBean.AutomaticA012 = dataRowView["Automatic A012"].ToString() == "1";

@@ -1247,7 +1247,6 @@ namespace CalreRio.Portals.Data.GetData
                             PhoneNumber = MaskText(PhoneNumber, ' ', 1);
                             CellPhonenumber = MaskText(CellPhonenumber, ' ', 1);
                         }
-                        string AgentNo_ = obj["Agent No_"].ToString();
                         cb = new ClientBean
                         {
                             ClientID = obj["No_"].ToString(),
@@ -1259,7 +1258,7 @@ namespace CalreRio.Portals.Data.GetData
                             ClientAddress2 = HttpUtility.HtmlEncode(Address2),
                             ClientPostCode = HttpUtility.HtmlEncode(PostCode) + " " + HttpUtility.HtmlEncode(City),
                             ClientCellPhone = HttpUtility.HtmlEncode(CellPhonenumber),
-                            AgentNo = AgentNo_,
+                            AgentNo = obj["Agent No_"].ToString(),
                             ClientPaymentTermsCode = obj["Payment Terms Code"].ToString(),
                             ClientPaymentMethod = obj["Payment Method Code"].ToString()
                         };
@@ -2265,7 +2264,6 @@ namespace CalreRio.Portals.Data.GetData
                         City = MaskText(City, ' ', 3);
                         CellPhonenumber = MaskText(CellPhonenumber, ' ', 1);
                     }
-                    string AgentNo_ = obj["Agent No_"].ToString();
                     cb = new ClientBean
                     {
                         ClientID = obj["No_"].ToString(),
@@ -2277,7 +2275,7 @@ namespace CalreRio.Portals.Data.GetData
                         ClientAddress2 = HttpUtility.HtmlEncode(Address2),
                         ClientPostCode = HttpUtility.HtmlEncode(PostCode) + " " + HttpUtility.HtmlEncode(City),
                         ClientCellPhone = HttpUtility.HtmlEncode(CellPhonenumber),
-                        AgentNo = AgentNo_,
+                        AgentNo = obj["Agent No_"].ToString(),
                         ClientPaymentTermsCode = obj["Payment Terms Code"].ToString(),
                         ClientPaymentMethod = obj["Payment Method Code"].ToString(),
                         PersonType = obj["Customer Type ES"].ToString(),

@@ -351,12 +351,9 @@ namespace CalreRio.Portals.Data.GetData
                     if (xmlDocument.GetElementsByTagName("Size").Count == 0)
                         return 0;
 
-                    int size = 0;
                     // A non-numeric Size value throws in int.Parse and ends in the catch, which
                     // also returns 0.
-                    size = xmlDocument.GetElementsByTagName("Size").Item(0).InnerText == "" ? 0 : int.Parse(xmlDocument.GetElementsByTagName("Size").Item(0).InnerText);
-
-                    return size;
+                    return xmlDocument.GetElementsByTagName("Size").Item(0).InnerText == "" ? 0 : int.Parse(xmlDocument.GetElementsByTagName("Size").Item(0).InnerText);
                 }
                 else
                 {

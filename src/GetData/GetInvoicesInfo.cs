@@ -1152,8 +1152,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             // Starts from 0 so the nullable running total stays non-null unless a null row value
             // is added. Adding null to a decimal? makes the whole sum null.
-            decimal totalValPassageDate = 0;
-            decimal? totalValVolQuantity = totalValPassageDate;
+            decimal? totalValVolQuantity = 0;
 
             try
             {

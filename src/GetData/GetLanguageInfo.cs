@@ -18,7 +18,6 @@ namespace CalreRio.Portals.Data.GetData
         public static List<LanguageBean> GetLanguageList(string filePath, string emptyFileName)
         {
             var list = new List<LanguageBean>();
-            var xmlDoc = new XmlDocument();
             // XmlResolver is null so external entities and DTD references in the culture file are
             // not fetched.
             XDocument cultures;
@@ -29,12 +28,11 @@ namespace CalreRio.Portals.Data.GetData
             {
                 var languageFlag = item.Element("Flag").Value;
                 var languageResource = item.Element("ResourceFileName").Value;
-                var flag = item.Element("Flag").Value;
                 // The resource path is built by replacing the "Language.xml" name in filePath, so
                 // the list file must be named exactly that and sit beside App_GlobalResources, or
                 // no language passes this check.
                 var checkResourceExists = File.Exists(filePath.Replace("Language.xml", string.Format("App_GlobalResources\\{0}.resx", languageResource)));
-                var checkFlagExists = File.Exists(filePath.Replace("Language.xml", string.Format("Images\\{0}", flag)));
+                var checkFlagExists = File.Exists(filePath.Replace("Language.xml", string.Format("Images\\{0}", languageFlag)));
 
                 // A culture is listed only when its Flag text is non-empty and its .resx exists; a
                 // missing flag image alone falls back to emptyFileName.
@@ -42,7 +40,7 @@ namespace CalreRio.Portals.Data.GetData
                 {
                     list.Add(new LanguageBean
                     {
-                        ImgURL = checkFlagExists ? String.Format("../Images/{0}", flag) : String.Format("../Images/{0}", emptyFileName),
+                        ImgURL = checkFlagExists ? String.Format("../Images/{0}", languageFlag) : String.Format("../Images/{0}", emptyFileName),
                         Text = item.Element("Description").Value,
                         Value = item.Element("Code").Value,
                         Resource = item.Element("ResourceFileName").Value

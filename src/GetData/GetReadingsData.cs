@@ -116,9 +116,7 @@ namespace CalreRio.Portals.Data.GetData
                     if (queryHelpers == null) return new List<ReadingsBean>();
 
                     // Build SQL Query
-#pragma warning disable CS0472 // The result of the expression is always the same since a value of this type is never equal to 'null'
-                    string toBeUsedInvoiceFilter = (mustBeUsedToInvoice == null) ? "" : $"AND a.[ToBeInvoiced] = {(mustBeUsedToInvoice ? '1' : '0')}";
-#pragma warning restore CS0472 // The result of the expression is always the same since a value of this type is never equal to 'null'
+                    string toBeUsedInvoiceFilter = $"AND a.[ToBeInvoiced] = {(mustBeUsedToInvoice ? '1' : '0')}";
 
                     StringBuilder sbSQLQuery = new StringBuilder();
                     // The invoice filter text is spliced in after the Commercialization Type

@@ -371,8 +371,6 @@ namespace CalreRio.Portals.Data.GetData
                 //If it fails, just return the "Tariff Output Values"
                 try
                 {
-                    string tableName = string.Empty;
-
                     //Prepare the db query
                     StringBuilder sb = new StringBuilder();
                     // The count result is ignored. The query only probes whether the "$Output
@@ -386,7 +384,7 @@ namespace CalreRio.Portals.Data.GetData
                     };
 
                     //Call the db
-                    DataView tariffTypes = (DataView)sds.Select(DataSourceSelectArguments.Empty);
+                    sds.Select(DataSourceSelectArguments.Empty);
 
                     return @"Output Values";
                 }
