@@ -77,7 +77,7 @@ namespace CalreRio.Portals.Data.GetData
                     var sqlDs = new SqlDataSource()
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = strSQL.ToString()
+                        SelectCommand = strSQL
                     };
 
                     // Placeholders @agent0..n in the SQL and parameters agent0..n here both come
@@ -158,7 +158,7 @@ namespace CalreRio.Portals.Data.GetData
                     var sqlDs = new SqlDataSource()
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = strSQL.ToString()
+                        SelectCommand = strSQL
                     };
 
                     AddAgentParameters(sqlDs.SelectParameters, AgentID);

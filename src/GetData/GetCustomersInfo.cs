@@ -465,7 +465,7 @@ namespace CalreRio.Portals.Data.GetData
                         // because the service uses '.', then rounded to 2 places and formatted
                         // with the current culture. For example, "6.900" gives 6.90, which is
                         // shown as "6,90" under a comma-decimal culture.
-                        string OutputValue = (nodeList.Item(i).InnerText == "") ? "" : Decimal.Round(decimal.Parse(nodeList.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture), 2).ToString(); ;
+                        string OutputValue = (nodeList.Item(i).InnerText == "") ? "" : Decimal.Round(decimal.Parse(nodeList.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture), 2).ToString();
 
                         outputValueList.Add(new DropDownListBean
                         {
@@ -1308,7 +1308,7 @@ namespace CalreRio.Portals.Data.GetData
                 // The replacement covers word.Length - 1 characters, so the masked text is always
                 // the same length as the input.
                 if (word.Length > strLength)
-                    retorno_aux = word.Substring(0, 1) + new string('*', word.Length - (1));
+                    retorno_aux = word.Substring(0, 1) + new string('*', word.Length - 1);
                 else
                     retorno_aux = word;
                 if (i == 1)
@@ -1879,7 +1879,7 @@ namespace CalreRio.Portals.Data.GetData
                                         "FROM   \r\n" +
                                             "\r\n                                        [" + QH.Item2 + "$Customer" + QH.Item5 + "] cust" +
                                             "\r\n                                        INNER JOIN [" + QH.Item2 + "$Customer" + QH.Item4 + "] custExt ON cust.[No_] = custExt.[No_]\r\n" +
-                                        "" + whereAgentNo_ON + "");
+                                        whereAgentNo_ON);
                     }
                     else
                     {
@@ -1887,7 +1887,7 @@ namespace CalreRio.Portals.Data.GetData
                                         "cust.[Cell Phone No_]\r\n" +
                                         "FROM   \r\n" +
                                             "\r\n                                        [" + QH.Item2 + "$Customer] cust \r\n" +
-                                        "" + whereAgentNo_CUST + "");
+                                        whereAgentNo_CUST);
                     }
                     SqlDataSource dataSource = new SqlDataSource
                     {

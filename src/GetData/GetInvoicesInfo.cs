@@ -1469,9 +1469,9 @@ namespace CalreRio.Portals.Data.GetData
                             // Only the last DOCUMENT item decides the kind. A type other than
                             // INVOICE, CREDIT or INSTALLMENT clears all three flags, and the
                             // search then covers every kind.
-                            isInvoice = (typeDocument.ToUpper() == "INVOICE") ? true : false;
-                            isCredit = (typeDocument.ToUpper() == "CREDIT") ? true : false;
-                            isDue = (typeDocument.ToUpper() == "INSTALLMENT") ? true : false;
+                            isInvoice = typeDocument.ToUpper() == "INVOICE";
+                            isCredit = typeDocument.ToUpper() == "CREDIT";
+                            isDue = typeDocument.ToUpper() == "INSTALLMENT";
                         }
                         if (!String.IsNullOrEmpty(numberDocument))
                         {
@@ -1499,16 +1499,16 @@ namespace CalreRio.Portals.Data.GetData
                         // range. For example, "01-02-2024|" keeps only the lower bound.
                         // DateTime.Parse uses the server's current culture, so the order of day
                         // and month in the input follows that culture.
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].Trim()))
                         {
                             // Re-formatted as MM/dd/yyyy before being embedded in the SQL literal.
                             // SQL Server's reading of that string still depends on the session's
                             // date format setting.
-                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0].ToString()).ToString("MM/dd/yyyy");
+                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0]).ToString("MM/dd/yyyy");
                         }
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].Trim()))
                         {
-                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1].ToString()).ToString("MM/dd/yyyy");
+                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1]).ToString("MM/dd/yyyy");
                         }
                         if (!string.IsNullOrEmpty(valI))
                         {
@@ -1537,13 +1537,13 @@ namespace CalreRio.Portals.Data.GetData
 
                         string valI = "";
                         string valF = "";
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].Trim()))
                         {
-                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0].ToString()).ToString("MM/dd/yyyy");
+                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0]).ToString("MM/dd/yyyy");
                         }
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].Trim()))
                         {
-                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1].ToString()).ToString("MM/dd/yyyy");
+                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1]).ToString("MM/dd/yyyy");
                         }
                         if (!string.IsNullOrEmpty(valI))
                         {
@@ -1569,13 +1569,13 @@ namespace CalreRio.Portals.Data.GetData
 
                         string valI = "";
                         string valF = "";
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].Trim()))
                         {
-                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0].ToString()).ToString("MM/dd/yyyy");
+                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0]).ToString("MM/dd/yyyy");
                         }
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].Trim()))
                         {
-                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1].ToString()).ToString("MM/dd/yyyy");
+                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1]).ToString("MM/dd/yyyy");
                         }
                         if (!string.IsNullOrEmpty(valI))
                         {
@@ -1610,13 +1610,13 @@ namespace CalreRio.Portals.Data.GetData
                         string itemValueDecoded = inputFilterClause[i].Split('$')[1];
                         string valI = "";
                         string valF = "";
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[0].Trim()))
                         {
-                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0].ToString()).ToString("MM/dd/yyyy");
+                            valI = DateTime.Parse(itemValueDecoded.Split('|')[0]).ToString("MM/dd/yyyy");
                         }
-                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].ToString().Trim()))
+                        if (!string.IsNullOrEmpty(itemValueDecoded.Split('|')[1].Trim()))
                         {
-                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1].ToString()).ToString("MM/dd/yyyy");
+                            valF = DateTime.Parse(itemValueDecoded.Split('|')[1]).ToString("MM/dd/yyyy");
                         }
                         if (!string.IsNullOrEmpty(valI))
                         {

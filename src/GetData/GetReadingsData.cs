@@ -230,7 +230,7 @@ namespace CalreRio.Portals.Data.GetData
                             stringContent,
                             _clientConfig.WSCustomerPortal,
                             "GetReadingsContract")
-                        ); ;
+                        );
                     // Blocks until the GetReadingsContract call completes on the thread pool.
                     string response = task.Result;
 

@@ -663,7 +663,7 @@ namespace CalreRio.Portals.Data.GetData
                 initialDate = new DateTime(dateAux.Year, dateAux.Month, dateAux.Day);
                 // The window starts daysOfInvoicePeriod + 1 days before invoicing and ends the day
                 // before. Example: invoicing 10 Apr with 5 days gives 4 Apr to 9 Apr.
-                initialDate = initialDate.AddDays((double)(-daysOfInvoicePeriod - 1));
+                initialDate = initialDate.AddDays(-daysOfInvoicePeriod - 1);
                 finalDate = new DateTime(dateAux.Year, dateAux.Month, dateAux.Day);
                 finalDate = finalDate.AddDays(-1);
 

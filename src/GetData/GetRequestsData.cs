@@ -56,7 +56,7 @@ namespace CalreRio.Portals.Data.GetData
 							stringContent,
 							_clientConfig.WSAgentPortal,
 							"GetRequestsList")
-						); ;
+						);
 					// Blocks until the thread-pool call completes. EL requests use RequestType 0.
 					string response = task.Result;
 
@@ -177,7 +177,7 @@ namespace CalreRio.Portals.Data.GetData
 							stringContent,
 							_clientConfig.WSAgentPortal,
 							"GetRequestsListByOther")
-						); ;
+						);
 					// Blocks until the GetRequestsListByOther call completes on the thread pool.
 					string response = task.Result;
 
@@ -395,7 +395,7 @@ namespace CalreRio.Portals.Data.GetData
 							stringContent,
 							_clientConfig.WSAgentPortal,
 							"GetRequestsList")
-						); ;
+						);
 					// ELES requests are fetched with RequestType 0 and the "ELES" code. The SaaS
 					// branch here does not fill AgentNo or ClientFiscalId.
 					string response = task.Result;
@@ -513,7 +513,7 @@ namespace CalreRio.Portals.Data.GetData
 							stringContent,
 							_clientConfig.WSAgentPortal,
 							"GetRequestsList")
-						); ;
+						);
 					// GN requests use RequestType 1.
 					string response = task.Result;
 
