@@ -177,17 +177,17 @@ namespace CalreRio.Portals.Data.Account
                             WHERE 
                                 [No_] = @Agent");
 
-					SqlDataSource sqlDataSource2 = new SqlDataSource
+					SqlDataSource sqlDataSourceVendor = new SqlDataSource
 					{
 						ConnectionString = GenericMethods.GetConnectionString(),
 						SelectCommand = str.ToString()
 					};
-					sqlDataSource2.SelectParameters.Add("Agent", AgentID);
+					sqlDataSourceVendor.SelectParameters.Add("Agent", AgentID);
 
 					DataView dataView = (DataView)sqlDataSource.Select(DataSourceSelectArguments.Empty);
-					DataView dataView2 = (DataView)sqlDataSource2.Select(DataSourceSelectArguments.Empty);
+					DataView dataViewVendor = (DataView)sqlDataSourceVendor.Select(DataSourceSelectArguments.Empty);
 					AgentBean agentBean = new AgentBean();
-					if (dataView.Count <= 0 || dataView2.Count <= 0)
+					if (dataView.Count <= 0 || dataViewVendor.Count <= 0)
 					{
 						return null;
 					}
@@ -219,7 +219,7 @@ namespace CalreRio.Portals.Data.Account
 						agentBean.AllowViewProposals = dataRowView["Activate Proposals"].ToString() == "1";
 						agentBean.MandatoryAdhesionViaProposal = dataRowView["Mandatory Proposal"].ToString() == "1";
 					}
-					foreach (DataRowView dataRowView in dataView2)
+					foreach (DataRowView dataRowView in dataViewVendor)
 					{
 						agentBean.AgentEmail = dataRowView["E-Mail"].ToString();
 						agentBean.AgentEmail = System.Web.HttpUtility.HtmlEncode(agentBean.AgentEmail);

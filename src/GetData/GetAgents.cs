@@ -32,10 +32,10 @@ namespace CalreRio.Portals.Data.GetData
 
             try
             {
-                var xyz = GenericMethods.GetQueryHelpers();
+                var queryHelpers = GenericMethods.GetQueryHelpers();
                 // Null means the extension IDs are not configured, so table names cannot be
                 // formed.
-                if (xyz == null)
+                if (queryHelpers == null)
                 {
                     return new List<AgentBean>() { };
                 }
@@ -83,8 +83,8 @@ namespace CalreRio.Portals.Data.GetData
                                     AgentsSetup.[No_] AS Code
 	                                ,Vendor.[Name] AS Name
                                     FROM 
-                                    [{xyz.Item2}${ GenericMethods.RenameSqlObject(xyz.Item3.GetString("UtilitiesAgentsSetup"))}{ xyz.Item4}] AS AgentsSetup
-                                    INNER JOIN [{xyz.Item2}${ GenericMethods.RenameSqlObject(xyz.Item3.GetString("Vendor"))}{ xyz.Item4}] AS Vendor
+                                    [{queryHelpers.Item2}${ GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesAgentsSetup"))}{ queryHelpers.Item4}] AS AgentsSetup
+                                    INNER JOIN [{queryHelpers.Item2}${ GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("Vendor"))}{ queryHelpers.Item4}] AS Vendor
                                     ON AgentsSetup.[No_] = Vendor.[No_]" + comodin);
 
 

@@ -33,9 +33,9 @@ namespace CalreRio.Portals.Data.GetData
                 List<BuildingBean> ObjList = null;
                 // The table prefix and suffix and the resource-mapped table names come from this
                 // tuple, so without it neither path can go on.
-                var values = GenericMethods.GetQueryHelpers();
+                var queryHelpers = GenericMethods.GetQueryHelpers();
 
-                if (values == null)
+                if (queryHelpers == null)
                     return new List<BuildingBean>();
 
                 ClientConfig ObjCC = GetDataAux.GetClientConfig();
@@ -123,9 +123,9 @@ namespace CalreRio.Portals.Data.GetData
                                     Se.Street + SPACE(1) + Bu.[Port No_] + SPACE(1) + Bu.[Duplicator] as BuildingAddress,
                                     Bu.[No_] as BuildingNo
                                 FROM 
-                                    [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("Building")) + values.Item4 + @"] Bu, 
-                                    [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("Street")) + values.Item4 + @"] Se
-                                    left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesDistrict")) + values.Item4 + @"] Ud on Se.[District Code] = Ud.[Code] ");
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("Building")) + queryHelpers.Item4 + @"] Bu, 
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("Street")) + queryHelpers.Item4 + @"] Se
+                                    left join [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesDistrict")) + queryHelpers.Item4 + @"] Ud on Se.[District Code] = Ud.[Code] ");
 
                     // The country test sits in the ON clause rather than in WHERE. A description
                     // from another country is just dropped, and the street row is still returned.
@@ -134,15 +134,15 @@ namespace CalreRio.Portals.Data.GetData
                     else if (countryRegionCode == "PT")
                         sqlCmdBuilder.Append("and Ud.[Country_Region Code] = 'PT' ");
 
-                    sqlCmdBuilder.Append("left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesCounty")) + values.Item4 + @"] Uc on Se.[District Code] = Uc.[District Code] and Se.[County Code] = Uc.[Code] ");
+                    sqlCmdBuilder.Append("left join [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesCounty")) + queryHelpers.Item4 + @"] Uc on Se.[District Code] = Uc.[District Code] and Se.[County Code] = Uc.[Code] ");
 
                     if (countryRegionCode == "ES")
                         sqlCmdBuilder.Append("and Uc.[Country_Region Code] = 'ES' ");
                     else if (countryRegionCode == "PT")
                         sqlCmdBuilder.Append("and Uc.[Country_Region Code] = 'PT' ");
 
-                    sqlCmdBuilder.Append("left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesParish")) + values.Item4 + @"] Up on Se.[District Code] = Up.[District Code] and Se.[County Code] = Up.[County Code] and Se.[Parish Code] = Up.[Code]
-                                    left join [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("UtilitiesLocality")) + values.Item4 + @"] Ul on Se.[District Code] = Ul.[District Code] and Se.[County Code] = Ul.[County Code] and Se.[Parish Code] = Ul.[Parish Code] and Se.[Locality Code] = Ul.[Code]
+                    sqlCmdBuilder.Append("left join [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesParish")) + queryHelpers.Item4 + @"] Up on Se.[District Code] = Up.[District Code] and Se.[County Code] = Up.[County Code] and Se.[Parish Code] = Up.[Code]
+                                    left join [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesLocality")) + queryHelpers.Item4 + @"] Ul on Se.[District Code] = Ul.[District Code] and Se.[County Code] = Ul.[County Code] and Se.[Parish Code] = Ul.[Parish Code] and Se.[Locality Code] = Ul.[Code]
                                     WHERE Bu.[Street No_] = Se.[No_] ");
 
                     // Each filter opens with its own "and", so a country other than ES or PT adds

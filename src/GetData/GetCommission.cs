@@ -189,9 +189,9 @@ namespace CalreRio.Portals.Data.GetData
 
         protected static string GetCommissionByAgentData(string AgentID, int Paid)
         {
-            Tuple<string, string, ResourceManager, string, string> values = GenericMethods.GetQueryHelpers();
+            Tuple<string, string, ResourceManager, string, string> queryHelpers = GenericMethods.GetQueryHelpers();
 
-            if (values == null)
+            if (queryHelpers == null)
                 return null;
 
             var sqlCmdBuilder = new StringBuilder();
@@ -215,7 +215,7 @@ namespace CalreRio.Portals.Data.GetData
 								CONVERT(decimal(18,2), sum([Commission Value])) as commValue,
                                 [Agent No_] as AgentNo
 						    FROM 
-                                [" + values.Item2 + "$" + GenericMethods.RenameSqlObject(values.Item3.GetString("AgentCommission")) + values.Item4 + @"] 
+                                [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("AgentCommission")) + queryHelpers.Item4 + @"] 
 							WHERE 
                                 [Paid] = " + Paid.ToString() + strAG + "GROUP BY [Year], [Month], [Agent No_]");
 

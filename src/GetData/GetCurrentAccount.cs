@@ -32,10 +32,10 @@ namespace CalreRio.Portals.Data.GetData
                 var currentAccountList = new List<CurrentAccountBean>();
 
                 //Validação da coneção SQL (OnPrem/SaaS)
-                var convertionSaaS = GenericMethods.GetQueryHelpers();
+                var queryHelpers = GenericMethods.GetQueryHelpers();
                 // Without query helper settings neither source can be reached, so the method
                 // returns an empty list before the client configuration is read.
-                if (convertionSaaS == null)
+                if (queryHelpers == null)
                     return new List<CurrentAccountBean>();
 
                 var clientConfig = GetDataAux.GetClientConfig();
@@ -90,7 +90,7 @@ namespace CalreRio.Portals.Data.GetData
                     // "ON" selects the table layout where the contract and agreement columns sit
                     // in a separate extension table joined on Entry No_; otherwise they are read
                     // from the ledger table itself.
-                    if (convertionSaaS.Item1 == "ON")
+                    if (queryHelpers.Item1 == "ON")
                     {
                         // In the multi-commodity form both contract numbers are joined into one
                         // text, and "-" is shown only when both are empty.
@@ -124,13 +124,13 @@ namespace CalreRio.Portals.Data.GetData
                     // A payment is labelled as a payment agreement only when a ledger entry for
                     // the same contract, flagged as an agreement, names this document as its
                     // external document.
-                    if (convertionSaaS.Item1 == "ON")                    {                        queryStr.Append(
+                    if (queryHelpers.Item1 == "ON")                    {                        queryStr.Append(
 @"IIF (
                                             (  SELECT 
                                                     COUNT([External Document No_]) 
                                                 FROM 
-                                                    [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + convertionSaaS.Item5 + @"] cle
-                                                    INNER JOIN [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + convertionSaaS.Item4 + @"] cleExt ON cle.[Entry No_] = cleExt.[Entry No_]
+                                                    [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + queryHelpers.Item5 + @"] cle
+                                                    INNER JOIN [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + queryHelpers.Item4 + @"] cleExt ON cle.[Entry No_] = cleExt.[Entry No_]
                                                 WHERE 
                                                     cleExt.[Utilities Contract No_ HUHYD] = aExt.[Utilities Contract No_ HUHYD] 
                                                     and cle.[External Document No_] = a.[Document No_] 
@@ -142,7 +142,7 @@ namespace CalreRio.Portals.Data.GetData
                                             (  SELECT 
                                                     COUNT([External Document No_]) 
                                                 FROM 
-                                                    [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + @"] cle
+                                                    [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + @"] cle
                                                 WHERE 
                                                     cle.[Utilities Contract No_] = a.[Utilities Contract No_] 
                                                     and cle.[External Document No_] = a.[Document No_] 
@@ -159,24 +159,24 @@ namespace CalreRio.Portals.Data.GetData
                                         (SELECT 
                                             SUM(CONVERT(decimal(18, 2), Amount)) 
                                         FROM  
-                                            [" + convertionSaaS.Item2 + "$" + "Detailed Cust. Ledg. Entry".RenameSqlObject() + convertionSaaS.Item5 + @"] 
+                                            [" + queryHelpers.Item2 + "$" + "Detailed Cust. Ledg. Entry".RenameSqlObject() + queryHelpers.Item5 + @"] 
                                          WHERE 
                                             [Entry No_] <= b.[Entry No_] 
                                             and [Customer No_] = a.[Customer No_] ");
                     // The running balance sums every detailed entry of the same customer up to and
                     // including this entry number, so Control_Balance depends on entry numbers
                     // rising with posting order; the rows are then listed newest first.
-                    if (convertionSaaS.Item1 == "ON") { queryStr.Append(@") AS Control_Balance
+                    if (queryHelpers.Item1 == "ON") { queryStr.Append(@") AS Control_Balance
                                         FROM 
-                                            [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + convertionSaaS.Item5 + @"] a
-                                            INNER JOIN [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + convertionSaaS.Item4 + @"] aExt ON a.[Entry No_] = aExt.[Entry No_], ");}
+                                            [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + queryHelpers.Item5 + @"] a
+                                            INNER JOIN [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + queryHelpers.Item4 + @"] aExt ON a.[Entry No_] = aExt.[Entry No_], ");}
                     else { queryStr.Append("and [Excluded from calculation] = 0) AS Control_Balance " +  
                                 @"FROM 
-                                    [" + convertionSaaS.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + @"] a, ");}
+                                    [" + queryHelpers.Item2 + "$" + "Cust. Ledger Entry".RenameSqlObject() + @"] a, ");}
                     // The date filter keeps postings from the first day of the month eleven months
                     // back; run in March 2024 it starts at 1 April 2023, so the current partial
                     // month plus eleven full months are returned.
-                    queryStr.Append("[" + convertionSaaS.Item2 + "$" + "Detailed Cust. Ledg. Entry".RenameSqlObject() + convertionSaaS.Item5 + @"] b
+                    queryStr.Append("[" + queryHelpers.Item2 + "$" + "Detailed Cust. Ledg. Entry".RenameSqlObject() + queryHelpers.Item5 + @"] b
                                     WHERE 
                                         a.[Customer No_] = @ClientID 
                                         and a.[Entry No_] = b.[Cust_ Ledger Entry No_] 

@@ -429,7 +429,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                List<InvoicesBean> myBillingPerMonth = new List<InvoicesBean>();
+                List<InvoicesBean> myOpenBalance = new List<InvoicesBean>();
                 var queryHelpers = GenericMethods.GetQueryHelpers();
                 if (queryHelpers == null)
                     return null;
@@ -475,7 +475,7 @@ namespace CalreRio.Portals.Data.GetData
                         XmlNodeList nodTotDocs = xmlDoc.GetElementsByTagName("totDocuments");
                         for (int i = 0; i < nodValue.Count; i++)
                         {
-                            myBillingPerMonth.Add(new InvoicesBean { Value = (nodValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)), TotalDocs = nodTotDocs.Item(i).InnerText });
+                            myOpenBalance.Add(new InvoicesBean { Value = (nodValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)), TotalDocs = nodTotDocs.Item(i).InnerText });
                         }
                     }
                     else
@@ -607,11 +607,11 @@ namespace CalreRio.Portals.Data.GetData
 
                     foreach (DataRowView dataRow in dv)
                     {
-                        myBillingPerMonth.Add(new InvoicesBean { Value = (decimal?)dataRow["totRemaining_Value"], TotalDocs = dataRow["totDocuments"].ToString() });
+                        myOpenBalance.Add(new InvoicesBean { Value = (decimal?)dataRow["totRemaining_Value"], TotalDocs = dataRow["totDocuments"].ToString() });
                     }
                 }
 
-                return myBillingPerMonth;
+                return myOpenBalance;
             }
             catch (Exception)
             {
@@ -627,7 +627,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                List<InvoicesBean> myBillingPerMonth = new List<InvoicesBean>();
+                List<InvoicesBean> myOpenBalance = new List<InvoicesBean>();
                 var queryHelpers = GenericMethods.GetQueryHelpers();
                 if (queryHelpers == null)
                     return null;
@@ -657,7 +657,7 @@ namespace CalreRio.Portals.Data.GetData
                         XmlNodeList nodTotDocs = xmlDoc.GetElementsByTagName("totDocuments");
                         for (int i = 0; i < nodValue.Count; i++)
                         {
-                            myBillingPerMonth.Add(new InvoicesBean { Value = (nodValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)), TotalDocs = nodTotDocs.Item(i).InnerText });
+                            myOpenBalance.Add(new InvoicesBean { Value = (nodValue.Item(i).InnerText == "" ? decimal.Zero : decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture)), TotalDocs = nodTotDocs.Item(i).InnerText });
                         }
                     }
                     else
@@ -784,11 +784,11 @@ namespace CalreRio.Portals.Data.GetData
 
                     foreach (DataRowView dataRow in dv)
                     {
-                        myBillingPerMonth.Add(new InvoicesBean { Value = (decimal?)dataRow["totRemaining_Value"], TotalDocs = dataRow["totDocuments"].ToString() });
+                        myOpenBalance.Add(new InvoicesBean { Value = (decimal?)dataRow["totRemaining_Value"], TotalDocs = dataRow["totDocuments"].ToString() });
                     }
                 }
 
-                return myBillingPerMonth;
+                return myOpenBalance;
             }
             catch (Exception)
             {
@@ -1152,7 +1152,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             // Starts from 0 so the nullable running total stays non-null unless a null row value
             // is added. Adding null to a decimal? makes the whole sum null.
-            decimal? totalValVolQuantity = 0;
+            decimal? totalValue = 0;
 
             try
             {
@@ -1184,7 +1184,7 @@ namespace CalreRio.Portals.Data.GetData
                             // Every "Valor" node in the response is added. The service result is
                             // trusted to hold only the month totals, with no further Valor
                             // elements.
-                            totalValVolQuantity = totalValVolQuantity + decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture);
+                            totalValue = totalValue + decimal.Parse(nodValue.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else
@@ -1306,12 +1306,12 @@ namespace CalreRio.Portals.Data.GetData
                         {
                             // The zero padding rows add nothing, so the result is the sum of at
                             // most six real month totals.
-                            totalValVolQuantity = totalValVolQuantity + (decimal?)dataRow["Valor"];
+                            totalValue = totalValue + (decimal?)dataRow["Valor"];
                         }
                     }
                 }
 
-                return totalValVolQuantity;
+                return totalValue;
             }
             catch (Exception)
             {
@@ -1329,7 +1329,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                List<InvoicesBean> myBillingPerMonth = new List<InvoicesBean>();
+                List<InvoicesBean> myInvoices = new List<InvoicesBean>();
 
                 var queryHelpers = GenericMethods.GetQueryHelpers();
                 if (queryHelpers == null)
@@ -1874,7 +1874,7 @@ namespace CalreRio.Portals.Data.GetData
 
                 foreach (DataRowView dataRow in dv)
                 {
-                    myBillingPerMonth.Add(new InvoicesBean
+                    myInvoices.Add(new InvoicesBean
                     {
                         DocumentNumber = dataRow["Document_No_"].ToString(),
                         EmissionDate = (DateTime?)dataRow["Posting_Date"],
@@ -1889,7 +1889,7 @@ namespace CalreRio.Portals.Data.GetData
                     });
                 }
 
-                return myBillingPerMonth;
+                return myInvoices;
             }
             catch (Exception)
             {
@@ -1906,7 +1906,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                List<InvoicesBean> myBillingPerMonth = new List<InvoicesBean>();
+                List<InvoicesBean> myInvoices = new List<InvoicesBean>();
                 var queryHelpers = GenericMethods.GetQueryHelpers();
                 if (queryHelpers == null)
                     return new List<InvoicesBean>();
@@ -2125,7 +2125,7 @@ namespace CalreRio.Portals.Data.GetData
                 {
                     // Unlike the search results, these rows carry no client ID, because this query
                     // does not select that column.
-                    myBillingPerMonth.Add(new InvoicesBean
+                    myInvoices.Add(new InvoicesBean
                     {
                         DocumentNumber = dataRow["Document_No_"].ToString(),
                         EmissionDate = (DateTime?)dataRow["Posting_Date"],
@@ -2138,7 +2138,7 @@ namespace CalreRio.Portals.Data.GetData
                         EndingDate = (dataRow["Ending_Date"] != DBNull.Value ? (DateTime?)dataRow["Ending_Date"] : ((DateTime?)null))
                     });
                 }
-                return myBillingPerMonth;
+                return myInvoices;
             }
             catch (Exception)
             {

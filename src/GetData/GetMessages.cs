@@ -21,7 +21,7 @@ namespace CalreRio.Portals.Data.GetData
             try
             {
                 var list = new List<MessagesBean>();
-                string entity = "";
+                string motiveRejection = "";
                 string bar = "";
                 var clientConfig = GetDataAux.GetClientConfig();
                 if (clientConfig.IsSaaS)
@@ -57,12 +57,12 @@ namespace CalreRio.Portals.Data.GetData
                     // order.
                     for (int i = 0; i < id.Count; i++)
                     {
-                        entity = "";
+                        motiveRejection = "";
                         bar = "";
                         // A non-empty agent text of kind 2 marks a rejection motive; kind 0 below
                         // is the agent message itself.
                         if (GenericMethods.getMessagesFromID_Agent(id.Item(i).InnerText, 2) != "")
-                            entity = "MotiveRejection";
+                            motiveRejection = "MotiveRejection";
 
                         var Message = string.Empty;
                         // "C" rows take their text from the customer operation table by integer
@@ -78,7 +78,7 @@ namespace CalreRio.Portals.Data.GetData
 
                         // The separator is shown only when both a message and a rejection motive
                         // exist.
-                        if (Message != "" && entity != "") bar = " / ";
+                        if (Message != "" && motiveRejection != "") bar = " / ";
                         list.Add(new MessagesBean()
                         {
                             ID = id.Item(i).InnerText,
@@ -87,7 +87,7 @@ namespace CalreRio.Portals.Data.GetData
                             System.Globalization.CultureInfo.GetCultureInfo("pt-PT")),
                             Treated = status.Item(i).InnerText,
                             TypeId = typeId.Item(i).InnerText,
-                            MotiveRejection = entity,
+                            MotiveRejection = motiveRejection,
                             Bar = bar,
                             MessageEntitySource = messageSource.Item(i).InnerText
 
@@ -96,25 +96,25 @@ namespace CalreRio.Portals.Data.GetData
                 }
                 else
                 {
-                    var val = GetMessagesData(ContractID, true);
+                    var query = GetMessagesData(ContractID, true);
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = val
+                        SelectCommand = query
                     };
 
-                    var value = (System.Data.DataView)source.Select(DataSourceSelectArguments.Empty);
+                    var view = (System.Data.DataView)source.Select(DataSourceSelectArguments.Empty);
 
 
 
-                    foreach (System.Data.DataRowView r in value)
+                    foreach (System.Data.DataRowView r in view)
                     {
-                        entity = "";
+                        motiveRejection = "";
                         bar = "";
                         if (GenericMethods.getMessagesFromID_Agent(r["ID"].ToString(), 2) != "")
                         {
-                            entity = "MotiveRejection";
+                            motiveRejection = "MotiveRejection";
                         }
                         var Message = string.Empty;
                         if (r["MessageSource"].ToString() == "C")
@@ -133,7 +133,7 @@ namespace CalreRio.Portals.Data.GetData
                             }
                         }
 
-                        if (Message != "" && entity != "")
+                        if (Message != "" && motiveRejection != "")
                         {
                             bar = " / ";
                         }
@@ -145,7 +145,7 @@ namespace CalreRio.Portals.Data.GetData
                             SendDate = (DateTime)r["Data_Envio"],
                             Treated = r["Status"].ToString(),
                             TypeId = r["Tipo_Mensagem_Key"].ToString(),
-                            MotiveRejection = entity,
+                            MotiveRejection = motiveRejection,
                             Bar = bar,
                             MessageEntitySource = r["MessageSource"].ToString()
                         });
@@ -254,17 +254,17 @@ namespace CalreRio.Portals.Data.GetData
                 {
                     desc = string.Empty;
                     pos = 0;
-                    var val = GetMessagesData(ContractID, false);
+                    var query = GetMessagesData(ContractID, false);
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = val
+                        SelectCommand = query
                     };
 
-                    var value = (System.Data.DataView)source.Select(DataSourceSelectArguments.Empty);
+                    var view = (System.Data.DataView)source.Select(DataSourceSelectArguments.Empty);
 
-                    foreach (System.Data.DataRowView r in value)
+                    foreach (System.Data.DataRowView r in view)
                     {
                         desc = "";
                         pos = 0;
@@ -326,8 +326,8 @@ namespace CalreRio.Portals.Data.GetData
         /// </summary>
         protected static string GetMessagesData(string ContractID, bool FromAgentsPortal)
         {
-            var res = GenericMethods.GetQueryHelpers();
-            if (res == null) return null;
+            var queryHelpers = GenericMethods.GetQueryHelpers();
+            if (queryHelpers == null) return null;
             // Single quotes are doubled because the contract ID is concatenated into the SQL
             // literal.
             var contractId = (ContractID ?? string.Empty).Replace("'", "''");
@@ -341,9 +341,9 @@ namespace CalreRio.Portals.Data.GetData
                 "[Change Type] AS Tipo_Mensagem_Key, " +
                 "[Accepted] AS Status, " +
                 "cast(cast([Creation Date] as date)as datetime) + cast(cast([Creation Time] as time) as datetime) AS Data_Envio " +
-                "FROM [" + res.Item2 + "$" +
-                  GenericMethods.RenameSqlObject(res.Item3.GetString("CustPortalOperation")) +
-                res.Item4 + "] ");
+                "FROM [" + queryHelpers.Item2 + "$" +
+                  GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("CustPortalOperation")) +
+                queryHelpers.Item4 + "] ");
 
             // Agents see customer changes of types 2 and 3 plus agent requests of types 4 and 5
             // combined by UNION, so both branches must keep the same column order and compatible
@@ -360,7 +360,7 @@ namespace CalreRio.Portals.Data.GetData
                                       "[Status]," +
                                       "[Creation Date] AS Data_Envio " +
                                   "FROM " +
-                                      "[" + res.Item2 + "$" + GenericMethods.RenameSqlObject(res.Item3.GetString("AgentsPortalOperation")) + res.Item4 + "] " +
+                                      "[" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("AgentsPortalOperation")) + queryHelpers.Item4 + "] " +
                                   "WHERE " +
                                       "[Utilities Contract No_] = ('" + contractId + "') and ([Change Type] = 5 OR [Change Type] = 4) ");
             }

@@ -247,8 +247,8 @@ namespace CalreRio.Portals.Data.GetData
         /// <returns>Texto SQL</returns>
         protected static string GetReadingsByContractIDData(string ContractID)
         {
-            var meta = GenericMethods.GetQueryHelpers();
-            if (meta == null)
+            var queryHelpers = GenericMethods.GetQueryHelpers();
+            if (queryHelpers == null)
                 return null;
 
             // The contract ID is embedded in the SQL text instead of passed as a parameter, so
@@ -262,7 +262,7 @@ namespace CalreRio.Portals.Data.GetData
             // returned, newest communication first, with ID as the tie-breaker.
             strSql.Append(@"SELECT 
                                 [Starting Date] AS [Data Inicial], 
-                                (SELECT Date FROM [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("Reading")) + meta.Item4 + @"] WHERE (No_ = rl.[Reading No_])) AS [Data Final], 
+                                (SELECT Date FROM [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("Reading")) + queryHelpers.Item4 + @"] WHERE (No_ = rl.[Reading No_])) AS [Data Final], 
                                 [Reading Communication Date] AS [Data Leitura],  
                                 et.[Code] as CodigoEnergia,
                                 et.[Description] As Descricao,
@@ -287,9 +287,9 @@ namespace CalreRio.Portals.Data.GetData
                                 END AS Origem,
                                 m.[Meter Serial No_] as [Nº Série Contador] 
                             FROM 
-                                [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("ReadingLine")) + meta.Item4 + @"] rl
-                                INNER JOIN [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("Meter")) + meta.Item4 + @"] m ON rl.[Meter No_] = m.Code 
-                                INNER JOIN [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("EnergyType")) + meta.Item4 + @"] et  ON rl.[Energy Type] = et.[Code]
+                                [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("ReadingLine")) + queryHelpers.Item4 + @"] rl
+                                INNER JOIN [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("Meter")) + queryHelpers.Item4 + @"] m ON rl.[Meter No_] = m.Code 
+                                INNER JOIN [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("EnergyType")) + queryHelpers.Item4 + @"] et  ON rl.[Energy Type] = et.[Code]
                             WHERE  
                                 (rl.Deactivated = 0) 
                                 AND (rl.Invoiced = 1) 
@@ -320,28 +320,28 @@ namespace CalreRio.Portals.Data.GetData
                         return lst;
                     var xmlResult = new XmlDocument();
                     xmlResult.Load(new System.IO.MemoryStream(Convert.FromBase64String(res)));
-                    var Value2 = xmlResult.GetElementsByTagName("Value");
+                    var Value = xmlResult.GetElementsByTagName("Value");
                     var Date = xmlResult.GetElementsByTagName("Date");
                     var Type = xmlResult.GetElementsByTagName("Type");
                     var Source = xmlResult.GetElementsByTagName("Source");
 
                     // Value drives the loop, so the Date, Type and Source lists must have at least
                     // as many entries or Item(k) returns null and the catch empties the result.
-                    for (int k = 0; k < Value2.Count; k++)
+                    for (int k = 0; k < Value.Count; k++)
                     {
                         lst.Add(new ComReadingBean
                         {
                             Type = Type.Item(k).InnerText,
                             ComunicateDate = Date.Item(k).InnerText == "" ? null : (DateTime?)DateTime.Parse(Date.Item(k).InnerText, CultureInfo.GetCultureInfo("pt-PT")),
-                            Value = Value2.Item(k).InnerText == "" ? 0 : decimal.Round(decimal.Parse(Value2.Item(k).InnerText, CultureInfo.InvariantCulture), 0),
+                            Value = Value.Item(k).InnerText == "" ? 0 : decimal.Round(decimal.Parse(Value.Item(k).InnerText, CultureInfo.InvariantCulture), 0),
                             Source = Source.Item(k).InnerText,
                         });
                     }
                 }
                 else
                 {
-                    var meta = GenericMethods.GetQueryHelpers();
-                    if (meta == null)
+                    var queryHelpers = GenericMethods.GetQueryHelpers();
+                    if (queryHelpers == null)
                         return new List<ComReadingBean>();
 
                     var strSql = new StringBuilder();
@@ -360,8 +360,8 @@ namespace CalreRio.Portals.Data.GetData
                                         WHEN cr.[Communication Method] = 7 THEN 'Distribuidor'
                                     END AS TipoComunicacao
                                 FROM 
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("CommunicatedReading")) + meta.Item4 + @"] cr
-                                    JOIN [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("EnergyType")) + meta.Item4 + @"] et ON cr.[Energy Type Code] = et.[Code]
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("CommunicatedReading")) + queryHelpers.Item4 + @"] cr
+                                    JOIN [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("EnergyType")) + queryHelpers.Item4 + @"] et ON cr.[Energy Type Code] = et.[Code]
                                 WHERE 
                                     cr.[Contract No_]= @ContractID
                                     AND cr.[Disabled] = 0
@@ -427,8 +427,8 @@ namespace CalreRio.Portals.Data.GetData
                     return decimal.Parse(res, CultureInfo.InvariantCulture);
                 }
 
-                var meta = GenericMethods.GetQueryHelpers();
-                if (meta == null)
+                var queryHelpers = GenericMethods.GetQueryHelpers();
+                if (queryHelpers == null)
                     return -1;
 
                 var strSql = new StringBuilder();
@@ -437,7 +437,7 @@ namespace CalreRio.Portals.Data.GetData
                 strSql.Append(@"SELECT TOP 1 
                                     Reading 
                                 FROM 
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("ReadingLine")) + meta.Item4 + @"] 
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("ReadingLine")) + queryHelpers.Item4 + @"] 
                                 WHERE 
                                     Invoiced = 1 
                                     AND [Deactivated] = 0 
@@ -503,7 +503,7 @@ namespace CalreRio.Portals.Data.GetData
         {
             try
             {
-                string results = "#f1c40f|#f39c12";
+                string colours = "#f1c40f|#f39c12";
                 var currentDate = DateTime.UtcNow.Date;
                 var cc = GetDataAux.GetClientConfig();
 
@@ -521,8 +521,8 @@ namespace CalreRio.Portals.Data.GetData
                     return res;
                 }
 
-                var meta = GenericMethods.GetQueryHelpers();
-                if (meta == null)
+                var queryHelpers = GenericMethods.GetQueryHelpers();
+                if (queryHelpers == null)
                     return "#f1c40f|#f39c12";
 
                 var strSql = new StringBuilder();
@@ -530,7 +530,7 @@ namespace CalreRio.Portals.Data.GetData
                                     [Misc Color 6], 
                                     [Misc Color 7] 
                                 FROM 
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("UtilitiesReportSelection")) + meta.Item4 + @"] 
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesReportSelection")) + queryHelpers.Item4 + @"] 
                                 WHERE 
                                     [Usage] = 0 
                                     AND '" + currentDate.ToString("s") + @"' BETWEEN [Start Date] AND [End Date]");
@@ -540,15 +540,15 @@ namespace CalreRio.Portals.Data.GetData
                     ConnectionString = GenericMethods.GetConnectionString(),
                     SelectCommand = strSql.ToString()
                 };
-                var results2 = (DataView)sqlDs.Select(DataSourceSelectArguments.Empty);
-                foreach (DataRowView row in results2)
+                var results = (DataView)sqlDs.Select(DataSourceSelectArguments.Empty);
+                foreach (DataRowView row in results)
                 {
                     // With several matching rows the last one read wins. With none, the default
                     // colours stay, and a NULL colour column makes the cast throw into the default.
-                    results = (string)row["Misc Color 6"] + "|" + (string)row["Misc Color 7"];
+                    colours = (string)row["Misc Color 6"] + "|" + (string)row["Misc Color 7"];
                 }
 
-                return results;
+                return colours;
             }
             catch (Exception)
             {
@@ -594,8 +594,8 @@ namespace CalreRio.Portals.Data.GetData
                 int year = 0;
                 int daysOfInvoicePeriod = 0;
 
-                var meta = GenericMethods.GetQueryHelpers();
-                if (meta == null)
+                var queryHelpers = GenericMethods.GetQueryHelpers();
+                if (queryHelpers == null)
                     return "FALSE|dd/mm/aaaa|dd/mm/aaaa";
 
                 var strSql = new StringBuilder();
@@ -607,9 +607,9 @@ namespace CalreRio.Portals.Data.GetData
                                     ReadInvSetup.[Invoicing Month],
                                     UtilSetup.[No_ of Days Rec_ Com_ Period]
                                 FROM 
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("UtilitiesSetup")) + meta.Item4 + @"] AS UtilSetup,
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("ReadingInvoicingSetup")) + meta.Item4 + @"] AS ReadInvSetup
-                                    INNER JOIN [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("ReadingRouteLineDetail")) + meta.Item4 + @"] AS ReadRouteDetail ON ReadInvSetup.[Route No_] = ReadRouteDetail.[Route No_] 
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesSetup")) + queryHelpers.Item4 + @"] AS UtilSetup,
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("ReadingInvoicingSetup")) + queryHelpers.Item4 + @"] AS ReadInvSetup
+                                    INNER JOIN [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("ReadingRouteLineDetail")) + queryHelpers.Item4 + @"] AS ReadRouteDetail ON ReadInvSetup.[Route No_] = ReadRouteDetail.[Route No_] 
                                 WHERE 
                                     ReadRouteDetail.[Consumption Local No_] = @ConsumptionLocal 
                                 ORDER BY 
@@ -690,11 +690,11 @@ namespace CalreRio.Portals.Data.GetData
             {
                 // Unlike GetChartColors, this version always queries SQL and has no web service
                 // path; ContractID is not used in the query.
-                string results = "#f1c40f|#f39c12";
+                string colours = "#f1c40f|#f39c12";
                 var currentDate = DateTime.UtcNow.Date;
 
-                var meta = GenericMethods.GetQueryHelpers();
-                if (meta == null)
+                var queryHelpers = GenericMethods.GetQueryHelpers();
+                if (queryHelpers == null)
                     return "#f1c40f|#f39c12";
 
                 var strSql = new StringBuilder();
@@ -703,7 +703,7 @@ namespace CalreRio.Portals.Data.GetData
                                     [Misc Color 7], 
                                     [Misc Color 5] 
                                 FROM 
-                                    [" + meta.Item2 + "$" + GenericMethods.RenameSqlObject(meta.Item3.GetString("UtilitiesReportSelection")) + meta.Item4 + @"] 
+                                    [" + queryHelpers.Item2 + "$" + GenericMethods.RenameSqlObject(queryHelpers.Item3.GetString("UtilitiesReportSelection")) + queryHelpers.Item4 + @"] 
                                 WHERE 
                                     [Usage] = 0 
                                     AND '" + currentDate.ToString("s") + @"' BETWEEN [Start Date] AND [End Date]");
@@ -712,15 +712,15 @@ namespace CalreRio.Portals.Data.GetData
                     ConnectionString = GenericMethods.GetConnectionString(),
                     SelectCommand = strSql.ToString()
                 };
-                var results2 = (DataView)sqlDs.Select(DataSourceSelectArguments.Empty);
-                foreach (DataRowView row in results2)
+                var results = (DataView)sqlDs.Select(DataSourceSelectArguments.Empty);
+                foreach (DataRowView row in results)
                 {
                     // Returns three colours, but the fallbacks in this method return only two, so
                     // callers must handle either count.
-                    results = (string)row["Misc Color 6"] + "|" + (string)row["Misc Color 7"] + "|" + (string)row["Misc Color 5"];
+                    colours = (string)row["Misc Color 6"] + "|" + (string)row["Misc Color 7"] + "|" + (string)row["Misc Color 5"];
                 }
 
-                return results;
+                return colours;
             }
             catch (Exception)
             {

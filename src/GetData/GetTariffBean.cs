@@ -112,9 +112,9 @@ namespace CalreRio.Portals.Data.GetData
                         SelectCommand = sb.ToString()
                     };
 
-                    DataView contracts = (DataView)sds.Select(DataSourceSelectArguments.Empty);
+                    DataView tariffs = (DataView)sds.Select(DataSourceSelectArguments.Empty);
 
-                    foreach (DataRowView row in contracts)
+                    foreach (DataRowView row in tariffs)
                     {
                         // Only number and description are HTML encoded on this path, while the XML
                         // path returns the values raw, so callers get different escaping depending
