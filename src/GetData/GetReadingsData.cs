@@ -214,11 +214,11 @@ namespace CalreRio.Portals.Data.GetData
                 if (_clientConfig.IsSaaS)
                 {
                     // All Parameters to Data Base Method
-                    var getReadingsParams = new { DataAreaId = commercializationTypeCode, ClientId = ClientId, CpeNr = PodId };
+                    var getContractsParams = new { DataAreaId = commercializationTypeCode, ClientId = ClientId, CpeNr = PodId };
 
                     // Create JSon from Parameters
                     var stringContent = new StringContent(
-                        JsonConvert.SerializeObject(getReadingsParams, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(getContractsParams, Newtonsoft.Json.Formatting.Indented),
                         Encoding.UTF8,
                         "application/json")
                         ;

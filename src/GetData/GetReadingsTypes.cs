@@ -32,8 +32,8 @@ namespace CalreRio.Portals.Data.GetData
             // list, the same result as no data.
             try
             {
-                // Consumption Data variable
-                List<ReadingsTypesBean> ConsumptionList = new List<ReadingsTypesBean>();
+                // Readings Types variable
+                List<ReadingsTypesBean> ReadingsTypesList = new List<ReadingsTypesBean>();
 
                 // Get Client Config
                 ClientConfig _clientConfig = GetDataAux.GetClientConfig();
@@ -41,7 +41,7 @@ namespace CalreRio.Portals.Data.GetData
                 if (_clientConfig.IsSaaS)
                 {
                     // All Parameters to Data Base Method
-                    var getReadingsParams = new
+                    var getReadingsTypesParams = new
                     {
                         ContractID = ContractID,
                         DataAreaId = commercializationTypeCode
@@ -49,7 +49,7 @@ namespace CalreRio.Portals.Data.GetData
 
                     // Create JSon from Parameters
                     var stringContent = new StringContent(
-                        JsonConvert.SerializeObject(getReadingsParams, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(getReadingsTypesParams, Newtonsoft.Json.Formatting.Indented),
                         Encoding.UTF8,
                         "application/json"
                     );
@@ -82,7 +82,7 @@ namespace CalreRio.Portals.Data.GetData
                     // For each Item...
                     for (int i = 0; i < codeList.Count; i++)
                     {
-                        ConsumptionList.Add(new ReadingsTypesBean
+                        ReadingsTypesList.Add(new ReadingsTypesBean
                         {
                             Code = codeList.Item(i).InnerText,
                             Description = descriptionList.Item(i).InnerText
@@ -134,7 +134,7 @@ namespace CalreRio.Portals.Data.GetData
                     // For each Row....
                     foreach (DataRowView drv in data)
                     {
-                        ConsumptionList.Add(
+                        ReadingsTypesList.Add(
                             new ReadingsTypesBean
                             {
                                 Code = drv["Code"].ToString(),
@@ -145,7 +145,7 @@ namespace CalreRio.Portals.Data.GetData
                 } // End If
 
                 // Holds one entry per reading type found, or stays empty when nothing matched.
-                return ConsumptionList;
+                return ReadingsTypesList;
             }
             catch (Exception)
             {
