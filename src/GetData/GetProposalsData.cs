@@ -465,7 +465,7 @@ namespace CalreRio.Portals.Data.GetData
                     // An empty ProposalNo leaves out the filter. Every proposal is then read, and
                     // the one with the highest number wins, because rows are ascending and the
                     // last one is kept.
-                    var proposalNo = string.IsNullOrEmpty(ProposalNo) ? "" : "WHERE up.[No_] = @ProposalNo";
+                    var proposalFilter = string.IsNullOrEmpty(ProposalNo) ? "" : "WHERE up.[No_] = @ProposalNo";
 
                     sqlQuery.Append($@"
                     SELECT
@@ -484,7 +484,7 @@ namespace CalreRio.Portals.Data.GetData
                         up.[Utilities Contract No_] as ContractNo
                     FROM
                         [{companyName}${GenericMethods.RenameSqlObject(resxData.GetString("UtilitiesProposals"))}{schemaName}] up
-                    {proposalNo}
+                    {proposalFilter}
                     ORDER BY up.[No_]");
 
                     SqlDataSource dsReport = new SqlDataSource
@@ -605,7 +605,7 @@ namespace CalreRio.Portals.Data.GetData
                     var recordUsedFor = "1";
                     // The proposal filter is always applied, so a missing number never lists lines
                     // from every proposal.
-                    var proposalNo = "WHERE upl.[Proposal No_] = @ProposalNo";
+                    var proposalFilter = "WHERE upl.[Proposal No_] = @ProposalNo";
 
                     // The description join sits in the ON clause, so a line with no active
                     // PRODRANGE entry still appears, with a NULL range and an empty ProductRange.
@@ -620,7 +620,7 @@ namespace CalreRio.Portals.Data.GetData
                         misc.[Description] as ProductRange
                     FROM
                         [{companyName}${GenericMethods.RenameSqlObject(resxData.GetString("UtilitiesProposalsLines"))}{schemaName}] upl LEFT JOIN [{companyName}${GenericMethods.RenameSqlObject(resxData.GetString("MiscelaneousTable"))}{schemaName}] misc
-                    ON misc.[Record Type] = '{recordType}' AND misc.[Record Used For] = CONVERT(int, {recordUsedFor}) AND misc.[Inactive] = 0 AND upl.[Product Range] = misc.[Code] {proposalNo}
+                    ON misc.[Record Type] = '{recordType}' AND misc.[Record Used For] = CONVERT(int, {recordUsedFor}) AND misc.[Inactive] = 0 AND upl.[Product Range] = misc.[Code] {proposalFilter}
                     ORDER BY upl.[Start Date]");
 
                     SqlDataSource dsReport = new SqlDataSource

@@ -149,7 +149,6 @@ namespace CalreRio.Portals.Data.GetData
         {
             // A null return means a missing config, a failed call or an exception. An empty table
             // means no matches.
-            List<string> data = null;
             try
             {
                 //Get client config
@@ -159,7 +158,7 @@ namespace CalreRio.Portals.Data.GetData
                 if (clientConfig.IsSaaS)
                 {
                     //Create a json with parameters
-                    dynamic salesProps = new
+                    var jsonParams = new
                     {
                         tariff_ = tariff,
                         tariffType = tariffType,
@@ -167,7 +166,7 @@ namespace CalreRio.Portals.Data.GetData
 
                     // The JSON property names must match the parameter names of the Business
                     // Central procedure exactly.
-                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(salesProps, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
+                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(jsonParams, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
                     string result = Task.Run(() => ProcessData.CallBusinessCentralWS(clientConfig, stringContent, clientConfig.WSAgentPortal, "GetTariffTypeCodeByTariffAndTariffType")).Result;
 
                     if (string.IsNullOrEmpty(result) || result == "ERROR")
@@ -179,18 +178,18 @@ namespace CalreRio.Portals.Data.GetData
                     oDocument.Load(memStream);
 
                     //Names
-                    XmlNodeList xnList_desc = oDocument.GetElementsByTagName("Code");
+                    XmlNodeList xnList_code = oDocument.GetElementsByTagName("Code");
                     // Code elements fill the Value column and Description elements fill the Text
                     // column. Both lists are paired by index.
-                    XmlNodeList xnList_code = oDocument.GetElementsByTagName("Description");
+                    XmlNodeList xnList_desc = oDocument.GetElementsByTagName("Description");
 
                     //Prepare a create a DataTable to keep the results
                     DataTable tb = new DataTable();
                     tb.Columns.Add("Value");
                     tb.Columns.Add("Text");
-                    for (int i = 0; i < xnList_desc.Count; i++)
+                    for (int i = 0; i < xnList_code.Count; i++)
                     {
-                        tb.Rows.Add(xnList_desc.Item(i).InnerText, xnList_code.Item(i).InnerText);
+                        tb.Rows.Add(xnList_code.Item(i).InnerText, xnList_desc.Item(i).InnerText);
                     }
 
                     return tb;
@@ -230,7 +229,6 @@ namespace CalreRio.Portals.Data.GetData
                 tb.Columns.Add("Value");
                 tb.Columns.Add("Text");
 
-                    data = new List<string>();
                     foreach (DataRowView row in tariffTypes)
                         tb.Rows.Add(row["cd"].ToString(), row["description"].ToString());
 
@@ -266,7 +264,7 @@ namespace CalreRio.Portals.Data.GetData
                 if (clientConfig.IsSaaS)
                 {
                     //Create a json with parameters
-                    dynamic salesProps = new
+                    var jsonParams = new
                     {
                         _commTypeCode = commTypeCode,
                         _tariffTypeCode = tariffTypeCode,
@@ -274,7 +272,7 @@ namespace CalreRio.Portals.Data.GetData
 
                     // The underscore-prefixed names are the parameter names the web service
                     // procedure expects.
-                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(salesProps, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
+                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(jsonParams, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
                     string result = Task.Run(() => ProcessData.CallBusinessCentralWS(clientConfig, stringContent, clientConfig.WSAgentPortal, "GetTariffCodeByVoltage_TariffTypeCode_TariffType")).Result;
 
                     if (string.IsNullOrEmpty(result) || result == "ERROR")
@@ -454,14 +452,14 @@ namespace CalreRio.Portals.Data.GetData
                 if (clientConfig.IsSaaS)
                 {
                     //Create a json with parameters
-                    dynamic salesProps = new
+                    var jsonParams = new
                     {
                         _commTypeCode = commTypeCode,
                         _tariffTypeCode = tariffTypeCode,
                         _useType = useType,
                     };
 
-                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(salesProps, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
+                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(jsonParams, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8, "application/json");
                     string result = Task.Run(() => ProcessData.CallBusinessCentralWS(clientConfig, stringContent, clientConfig.WSAgentPortal, "GetTariffCode_GN")).Result;
 
                     if (string.IsNullOrEmpty(result) || result == "ERROR")
