@@ -149,18 +149,18 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
+                    var selectCommand = new StringBuilder();
                     // The table name is built by concatenation and wrapped in brackets, while the
                     // filter value goes in as a parameter. Only the request id comes from the
                     // caller.
-                    newWhereClause.Append("select * FROM [" + querryHelpers.Item2 + "$" +
+                    selectCommand.Append("select * FROM [" + querryHelpers.Item2 + "$" +
                                           GenericMethods.RenameSqlObject(querryHelpers.Item3.GetString("UtilitiesAdhesions")) + querryHelpers.Item4 +
                                           "] where [Request No_] = @RequestId");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     // ConvertEmptyStringToNull is off so that an empty RequestId is sent as '' and
                     // matches empty keys. Otherwise it would be sent as NULL and match nothing.
@@ -281,14 +281,14 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
-                    newWhereClause.Append("select [Name], [VAT Registration No_] FROM [" + querryHelpers.Item2 + "$Contact" + querryHelpers.Item5 +
+                    var selectCommand = new StringBuilder();
+                    selectCommand.Append("select [Name], [VAT Registration No_] FROM [" + querryHelpers.Item2 + "$Contact" + querryHelpers.Item5 +
                                             "] where [No_] = @OwnerCode");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     source.SelectParameters.Add(new Parameter("OwnerCode", DbType.String, OwnerCode) { ConvertEmptyStringToNull = false });
 
@@ -355,14 +355,14 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
-                    newWhereClause.Append("select [Name] FROM [" + querryHelpers.Item2 + "$Contact" + querryHelpers.Item5 +
+                    var selectCommand = new StringBuilder();
+                    selectCommand.Append("select [Name] FROM [" + querryHelpers.Item2 + "$Contact" + querryHelpers.Item5 +
                                           "] where [VAT Registration No_] = @VAT");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     // The tax number is upper-cased only for the SQL query; the SaaS path sends it
                     // unchanged. A null VAT throws here, and the catch returns an empty string.
@@ -512,15 +512,15 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
-                    newWhereClause.Append("select * FROM [" + querryHelpers.Item2 + "$" +
+                    var selectCommand = new StringBuilder();
+                    selectCommand.Append("select * FROM [" + querryHelpers.Item2 + "$" +
                                           GenericMethods.RenameSqlObject(querryHelpers.Item3.GetString("UtilitiesAdhesions")) + querryHelpers.Item4 +
                                           "] where [Request No_]= @RequestId");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     source.SelectParameters.Add(new Parameter("RequestId", DbType.String, RequestId) { ConvertEmptyStringToNull = false });
 
@@ -714,15 +714,15 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
-                    newWhereClause.Append("select * FROM [" + querryHelpers.Item2 + "$" +
+                    var selectCommand = new StringBuilder();
+                    selectCommand.Append("select * FROM [" + querryHelpers.Item2 + "$" +
                                           GenericMethods.RenameSqlObject(querryHelpers.Item3.GetString("UtilitiesAdhesions")) + querryHelpers.Item4 +
                                           "] where [Request No_]= @RequestId");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     source.SelectParameters.Add(new Parameter("RequestId", DbType.String, RequestId) { ConvertEmptyStringToNull = false });
 
@@ -831,15 +831,15 @@ namespace CalreRio.Portals.Data.GetData
                 else
                 {
                     //NAV Connection ODBC
-                    var newWhereClause = new StringBuilder();
-                    newWhereClause.Append("select [Agent No] FROM [" + querryHelpers.Item2 + "$" +
+                    var selectCommand = new StringBuilder();
+                    selectCommand.Append("select [Agent No] FROM [" + querryHelpers.Item2 + "$" +
                                             GenericMethods.RenameSqlObject(querryHelpers.Item3.GetString("UtilitiesAdhesions")) + querryHelpers.Item4 +
                                             "] where [Request No_] = @RequestId");
 
                     var source = new SqlDataSource
                     {
                         ConnectionString = GenericMethods.GetConnectionString(),
-                        SelectCommand = newWhereClause.ToString()
+                        SelectCommand = selectCommand.ToString()
                     };
                     source.SelectParameters.Add(new Parameter("RequestId", DbType.String, RequestId) { ConvertEmptyStringToNull = false });
 
