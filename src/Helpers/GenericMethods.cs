@@ -66,7 +66,7 @@ namespace CalreRio.Portals.Data.Helpers
         {
             ///Buscar la clave encriptada de la BD de Navision/BusinessCentral
             ConnectionStringSettings connectionStringSettings = ConfigurationManager.ConnectionStrings["navision"];
-            string connString = connectionStringSettings.ConnectionString.ToString();
+            string connString = connectionStringSettings.ConnectionString;
             string encryptPassword = null;
             if (connString.LastIndexOf("Password=") >= 0)
             {
@@ -98,8 +98,7 @@ namespace CalreRio.Portals.Data.Helpers
                 var content = new StringContent(JsonConvert.SerializeObject(new { ID }, Newtonsoft.Json.Formatting.Indented), Encoding.UTF8, "application/json");
                 // Task.Run avoids blocking the request's synchronization context on the async
                 // call, which could otherwise deadlock under ASP.NET.
-                var sWSReturn = Task.Run(() => ProcessData.CallBusinessCentralWS(ccfg, content, ccfg.WSCustomerPortal, "FxGetMessageByID")).Result;
-                return sWSReturn;
+                return Task.Run(() => ProcessData.CallBusinessCentralWS(ccfg, content, ccfg.WSCustomerPortal, "FxGetMessageByID")).Result;
             }
             else
             {
@@ -110,8 +109,7 @@ namespace CalreRio.Portals.Data.Helpers
                 ws.Url = System.Configuration.ConfigurationManager.AppSettings["WSCalreRioWebPortal"];
                 ws.UseDefaultCredentials = false;
                 ws.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["NAVAdminUserName"], sPwdDecript, ConfigurationManager.AppSettings["NAVAdminDomain"]);
-                string messages = ws.FxGetMessageByID(ID);
-                return messages;
+                return ws.FxGetMessageByID(ID);
             }
         }
         /// <summary>
@@ -120,15 +118,12 @@ namespace CalreRio.Portals.Data.Helpers
         /// </summary>
         public static string getMessagesFromID_Agent(string ID, int source)
         {
-            string messages = string.Empty;
-
             ClientConfig ccfg = GetDataAux.GetClientConfig();
 
             if (ccfg.IsSaaS)
             {
                 var content = new StringContent(JsonConvert.SerializeObject(new { ID, source }, Newtonsoft.Json.Formatting.Indented), Encoding.UTF8, "application/json");
-                var sWSReturn = Task.Run(() => ProcessData.CallBusinessCentralWS(ccfg, content, ccfg.WSAgentPortal, "FxGetMessageByID")).Result;
-                return sWSReturn;
+                return Task.Run(() => ProcessData.CallBusinessCentralWS(ccfg, content, ccfg.WSAgentPortal, "FxGetMessageByID")).Result;
             }
             else
             {
@@ -139,8 +134,7 @@ namespace CalreRio.Portals.Data.Helpers
                 ws.Url = System.Configuration.ConfigurationManager.AppSettings["WSCalreRioAgentsWebPortal"];
                 ws.UseDefaultCredentials = false;
                 ws.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["NAVAdminUserName"], sPwdDecript, ConfigurationManager.AppSettings["NAVAdminDomain"]);
-                messages = ws.FxGetMessageByID(ID, source);
-                return messages;
+                return ws.FxGetMessageByID(ID, source);
             }
         }
 
